@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lanlefen.Drivers
+{
+
+    /// <summary>
+    /// Class to store and parse cantilever barcodes of Version 1
+    /// </summary>
+    public class CantileverBarcodeV1
+    {
+
+        /// <summary>
+        /// Initializes a barcode with standard data
+        /// </summary>
+        public CantileverBarcodeV1()
+        {
+            CantileverName = "name";
+            Manufacturer = "manufacturer";
+            ServerPath = "http://www.vendor.example/shop/getcantilever.php";
+            CantileverId = 1019;
+            SpringConstant = 0.5;
+            Length = 0.5;
+            Width = 0.5;
+            ResonanceAirFrequency = 1000;
+            QAir = 1;
+            ResonanceLiquidFrequency = 2000;
+            QLiquid = 2;  
+        }
+
+        /// <summary>
+        /// Initializes a barcode and parses the data
+        /// </summary>
+        public CantileverBarcodeV1(IEnumerable<byte> d)
+        {
+
+            // Materialize once, because GetString counts and skips the sequence again for every
+            // field.
+            var _data = d.ToArray();
+
+            // Empty input is rejected here rather than reported as a missing Version field.
+            if (!_data.Any())
+                throw new ArgumentException("Invalid data format");
+
+            // Every field starts reading at Item2 of the previous result, so this seed starts the
+            // first read at offset 0.
+            var pos = new Tuple<string, int>(null, 0);
+
+            // parse all fields of the barcode sequentially
+            var version = GetString(_data, pos);
+            CheckField(version, "Version");
+            // The version is compared as text, so "01" or "1.0" is rejected.
+            if (version.Item1 != "1")
+                throw new ArgumentException("Cannot parse data format of version " + version.Item1);
+
+            var manufacturer = GetString(_data, version);
+            CheckField(manufacturer, "Manufacturer");
+
+            var serverPath = GetString(_data, manufacturer);
+            CheckField(serverPath, "ServerPath");
+
+            var cantileverId = GetString(_data, serverPath);
+            CheckField(cantileverId, "CantileverId");
+
+            var name = GetString(_data, cantileverId);
+            CheckField(name, "Name");
+
+            var springConstant = GetString(_data, name);
+            CheckField(springConstant, "SpringConstant");
+
+            var length = GetString(_data, springConstant);
+            CheckField(length, "Length");
+
+            var width = GetString(_data, length);
+            CheckField(width, "Width");
+
+            var resonanceAirFrequency = GetString(_data, width);
+            CheckField(resonanceAirFrequency, "Resonance Air Frequency");
+
+            var resonanceLiquidFrequency = GetString(_data, resonanceAirFrequency);
+            CheckField(resonanceLiquidFrequency, "Resonance Liquid Frequency");
+
+            var qAir = GetString(_data, resonanceLiquidFrequency);
+            CheckField(qAir, "QAir");
+
+            var qLiquid = GetString(_data, qAir);
+            CheckField(qLiquid, "QLiquid");
+
+            // The stream must end with '<' right after QLiquid. For example, "…<5<" ends at Item2
+            // == length, while any extra bytes make Item2 smaller.
+            if (qLiquid.Item2 != _data.Count())
+                throw new ArgumentException("Too long data stream " + qLiquid.Item2 + " " + _data.Count());
+
+            // assign the parsed fields
+            CantileverName = name.Item1;
+            Manufacturer = manufacturer.Item1;
+            ServerPath = serverPath.Item1;
+            // uint.Parse and double.Parse use the current culture, so decimal separators in the
+            // data must match it.
+            CantileverId = uint.Parse(cantileverId.Item1);
+            SpringConstant = double.Parse(springConstant.Item1);
+            Length = double.Parse(length.Item1);
+            Width = double.Parse(width.Item1);
+            ResonanceAirFrequency = double.Parse(resonanceAirFrequency.Item1);
+            ResonanceLiquidFrequency = double.Parse(resonanceLiquidFrequency.Item1);
+            QAir = double.Parse(qAir.Item1);
+            QLiquid = double.Parse(qLiquid.Item1);
+
+
+        }
+
+        /// <summary>
+        /// Gets the name of the cantilever
+        /// </summary>
+        public string CantileverName { get; private set; }
+
+        /// <summary>
+        /// Get the manufacturer
+        /// </summary>
+        public string Manufacturer { get; private set; }
+
+        /// <summary>
+        /// Gets the server path used to get cantilever data
+        /// </summary>
+        public string ServerPath { get; private set; }
+
+        /// <summary>
+        /// Gets the ID of the cantilever
+        /// </summary>
+        public uint CantileverId { get; private set; }
+
+        /// <summary>
+        /// Gets the value of the spring constant in N/m
+        /// </summary>
+        public double SpringConstant { get; private set; }
+
+        /// <summary>
+        ///  Gets the length of the cantilever in m
+        /// </summary>
+        public double Length { get; private set; }
+        
+        /// <summary>
+        /// Gets the width of the cantilever in m
+        /// </summary>
+        public double Width { get; private set; }
+
+        /// <summary>
+        ///  Gets the resonance frequency of the cantilever in air in Hz
+        /// </summary>
+        public double ResonanceAirFrequency { get; private set; }
+
+        /// <summary>
+        /// Gets the resonance frequency of the cantilever in liquid in Hz
+        /// </summary>
+        public double ResonanceLiquidFrequency { get; private set; }
+
+        /// <summary>
+        /// Gets the Q factor of the cantilever in air
+        /// </summary>
+        public double QAir { get; private set; }
+
+        /// <summary>
+        /// Gets the Q factor of the cantilever in liquid
+        /// </summary>
+        public double QLiquid { get; private set; }
+
+
+        #region private methods
+        
+        /// <summary>
+        /// Only a null field counts as missing. An empty field between two '&lt;' passes this
+        /// check.
+        /// </summary>
+        private void CheckField(Tuple<string, int> data, string field)
+        {
+            if (data.Item1 == null)
+                throw new ArgumentException("Missing field '" + field + "' at position " + data.Item2);
+        }
+
+        /// <summary>
+        /// Parses the istup data and gets all characters until &lt; is reached
+        /// </summary>
+        /// <param name="data">A data array containing the data on the barcode of the cantilever</param>
+        /// <param name="previousBlock">Last characters parsed</param>
+        private Tuple<string, int> GetString(IEnumerable<byte> data, Tuple<string, int> previousBlock)
+        {
+
+            // get characters
+            var pos = previousBlock.Item2;
+
+            // all characters processed < max
+            if (data.Count() < pos)
+                return new Tuple<string, int>(null, pos);
+
+            // Get the sub array from range
+            var extract = data.Skip(pos).TakeWhile(b => b != (byte)'<');
+
+            // Convert stream to string
+            var result = string.Join("", extract.Select(b => (char)b));
+
+            // Result tuple
+            return new Tuple<string, int>(result, pos + result.Count() + 1);
+        }
+        #endregion
+    }
+}

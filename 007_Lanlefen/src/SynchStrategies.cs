@@ -1,0 +1,9 @@
+namespace Lanlefen
+{
+    public enum SynchStrategies
+    {
+        None,
+        SynchAndAccept,
+        SynchAndWaitForResynch,
+    }
+}
