@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using log4net;
-using Lanlefen.Core.Drivers;
 
 namespace Lanlefen.Drivers
 {

@@ -1,8 +1,16 @@
+using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace Lanlefen
 {
+    /// <summary>
+    /// A device driver; callers dispose it when done.
+    /// </summary>
+    public interface IDriver : IDisposable
+    {
+    }
+
     /// <summary>
     /// A driver for a device that must be connected before use and can be paused while connected.
     /// </summary>

@@ -5,5 +5,6 @@ namespace Lanlefen
         None,
         SynchAndAccept,
         SynchAndWaitForResynch,
+        Asynchronous,
     }
 }

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Windows.Media;
+using System.Windows.Media.Animation;
 namespace Lanlefen.Controls
 {
 	/// <summary>
@@ -15,12 +16,17 @@ namespace Lanlefen.Controls
 			this.InitializeComponent();
 		}
 
+		private Storyboard StoryBoard
+		{
+			get { return (Storyboard)canvas.Resources["storyBoard"]; }
+		}
+
 		/// <summary>
 		/// Hides the BusyIndicator and stops all Animations
 		/// </summary>
 		public void Hide()
 		{
-			storyBoard.Stop();
+			StoryBoard.Stop();
 			this.Visibility = Visibility.Hidden;
 		}
 
@@ -31,7 +37,7 @@ namespace Lanlefen.Controls
 		public void Show()
 		{
 			this.Visibility = Visibility.Visible;
-			storyBoard.Begin();
+			StoryBoard.Begin();
 		}
 
 		/// <summary>

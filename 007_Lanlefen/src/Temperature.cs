@@ -1,0 +1,37 @@
+using System;
+
+namespace Lanlefen
+{
+    /// <summary>
+    /// Temperature, stored in degrees Celsius.
+    /// </summary>
+    public struct Temperature : IComparable<Temperature>
+    {
+        private readonly double celsius;
+
+        private Temperature(double celsius)
+        {
+            this.celsius = celsius;
+        }
+
+        public static Temperature FromCelsius(double celsius)
+        {
+            return new Temperature(celsius);
+        }
+
+        public double ToCelsius()
+        {
+            return celsius;
+        }
+
+        public override string ToString()
+        {
+            return $"{celsius:0.##} °C";
+        }
+
+        public int CompareTo(Temperature other)
+        {
+            return celsius.CompareTo(other.celsius);
+        }
+    }
+}
