@@ -25,9 +25,9 @@ namespace Lanlefen
 
         /// <summary>
         /// Raising this event starts the fade storyboard through the XAML EventTrigger; the event
-        /// bubbles.
+        /// bubbles. A routed event is registered once for the class, hence static.
         /// </summary>
-        private readonly RoutedEvent TimerElapsedEvent = EventManager.RegisterRoutedEvent("TimerElapsed",
+        public static readonly RoutedEvent TimerElapsedEvent = EventManager.RegisterRoutedEvent("TimerElapsed",
             RoutingStrategy.Bubble,
             typeof(RoutedEventHandler), typeof(BannerBox));
 

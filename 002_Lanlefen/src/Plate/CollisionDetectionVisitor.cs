@@ -174,12 +174,13 @@ namespace Lanlefen.Plate
             }
             else
             {
-                if (inX && CalculateDistance(posEllipse, posRect) <= ellipse.Radius + (rect.Size.Y / 2.0))
+                // Only the distance along the other axis counts here.
+                if (inX && Abs(posEllipse.Y - posRect.Y) <= ellipse.Radius + (rect.Size.Y / 2.0))
                 {
                     //Schnitt mit waagerechten Kanten
                     return true;
                 }
-                if (inY && CalculateDistance(posEllipse, posRect) <= ellipse.Radius + (rect.Size.X / 2.0))
+                if (inY && Abs(posEllipse.X - posRect.X) <= ellipse.Radius + (rect.Size.X / 2.0))
                 {
                     //Schnitt mit senkrechten Kanten
                     return true;
@@ -206,36 +207,19 @@ namespace Lanlefen.Plate
         }
 
         /// <summary>
-        /// Corners are tested in both directions. Because the comparisons are inclusive, boxes that
-        /// only share an edge count as overlapping.
+        /// The extents are compared on both axes, so two boxes crossing like a plus sign overlap
+        /// too. Because the comparisons are inclusive, boxes that only share an edge count as
+        /// overlapping.
         /// </summary>
         private bool DoBoundingsOverlap(PlatePos2D origin1, Size2D size1, PlatePos2D origin2, Size2D size2)
         {
-            return IsBoundingBoxInBoundingBox(origin1, size1, origin2, size2) ||
-                IsBoundingBoxInBoundingBox(origin2, size2, origin1, size1);
+            return origin1.X <= origin2.X + size2.X && origin2.X <= origin1.X + size1.X &&
+                origin1.Y <= origin2.Y + size2.Y && origin2.Y <= origin1.Y + size1.Y;
         }
 
-        /// <summary>
-        /// True if any corner of the second box lies inside or on the first box.
-        /// </summary>
-        private bool IsBoundingBoxInBoundingBox(PlatePos2D origin1, Size2D size1, PlatePos2D origin2, Size2D size2)
+        private static Length Abs(Length length)
         {
-            PlatePos2D topLeft = origin2;
-            PlatePos2D bottomLeft = new PlatePos2D(origin2.X, origin2.Y + size2.Y);
-            PlatePos2D topRight = new PlatePos2D(origin2.X + size2.X, origin2.Y);
-            PlatePos2D bottomRight = new PlatePos2D(origin2.X + size2.X, origin2.Y + size2.Y);
-
-            return IsPointInBoundingBox(origin1, size1, topLeft) ||
-                IsPointInBoundingBox(origin1, size1, bottomLeft) ||
-                IsPointInBoundingBox(origin1, size1, topRight) ||
-                IsPointInBoundingBox(origin1, size1, bottomRight);
-        }
-
-        private bool IsPointInBoundingBox(PlatePos2D boundingBoxOrigin, Size2D boundingBoxSize, PlatePos2D point)
-        {
-            bool isInX = boundingBoxOrigin.X <= point.X && boundingBoxOrigin.X + boundingBoxSize.X >= point.X;
-            bool isInY = boundingBoxOrigin.Y <= point.Y && boundingBoxOrigin.Y + boundingBoxSize.Y >= point.Y;
-            return isInX && isInY;
+            return length < Length.Zero ? Length.Zero - length : length;
         }
 
         private Length CalculateDistance(PlatePos2D p1, PlatePos2D p2)

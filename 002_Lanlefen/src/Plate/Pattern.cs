@@ -483,14 +483,14 @@ namespace Lanlefen.Plate
             // divide by zero.
             if (XRepetition > 1)
             {
-                // The index is not clamped to the count; a point beyond the last cell gives an
-                // index over the count, and Shape.GetOrigin's range check may then throw.
-                xRepetition = (int) (xOffset/XSpacing.ToMicrometer());
+                // The index is kept below the count, so a point on the far edge of the bounding box
+                // falls in the last cell.
+                xRepetition = Math.Min((int) (xOffset/XSpacing.ToMicrometer()), XRepetition - 1);
             }
 
             if (YRepetition > 1)
             {
-                yRepetition = (int) (yOffset/YSpacing.ToMicrometer());
+                yRepetition = Math.Min((int) (yOffset/YSpacing.ToMicrometer()), YRepetition - 1);
             }
 
             xRep = xRepetition + 1;
@@ -560,7 +560,7 @@ namespace Lanlefen.Plate
                 double yOffset = (platePos.Y - Position.Y - shapeOrigin.Y + YSpacing/2).ToMicrometer();
                 if (yOffset > 0)
                 {
-                    yRepetition = (int) (yOffset/YSpacing.ToMicrometer());
+                    yRepetition = Math.Min((int) (yOffset/YSpacing.ToMicrometer()), YRepetition - 1);
                 }
             }
 

@@ -9,7 +9,7 @@ namespace Lanlefen.Plate
 		/// The UI Y axis points down and the plate Y axis points up, so Y is flipped. The input is
 		/// normalized to 0..1, so (0,0) maps to (0, Size.Y).
 		/// </summary>
-		public static PlatePos2D GetPosFromUIPoint(this IPlate plate, Point normalizedUIPos)
+		public static PlatePos2D GetPosFromUIPoint(this IPlate plate, System.Windows.Point normalizedUIPos)
 		{
 			return new PlatePos2D(normalizedUIPos.X * plate.Size.X, (1 - normalizedUIPos.Y) * plate.Size.Y);
 		}

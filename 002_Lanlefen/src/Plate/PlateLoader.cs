@@ -131,7 +131,7 @@ namespace Lanlefen.Plate
         {
             if (String.IsNullOrWhiteSpace(resourceNamePrefix))
             {
-                throw new ArgumentException("resourceNamePrefix", "Cannot be null or whitespace");
+                throw new ArgumentException("Cannot be null or whitespace", "resourceNamePrefix");
             }
 
             var result = new List<IPlate>();

@@ -7,7 +7,7 @@ namespace Lanlefen.Plate
     /// <summary>
     /// A class representing a plate for a printer consumable holder
     /// </summary>
-    public class PrinterProbePlate : PlateBase, IProbePlate
+    public class PrinterProbePlate : PlateBase, IProbePlate, IWashPlate
     {
         /// <summary>
         /// Each static field here is never reassigned, so every PrinterProbePlate instance shares

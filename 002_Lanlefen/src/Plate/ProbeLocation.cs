@@ -13,7 +13,7 @@ namespace Lanlefen.Plate
 			IsSelected = p.IsSelected;
 		}
 
-		public ProbeLocation(Point uiOffset, PlatePos2D probeCenter, string tag, Length holderOffset)
+		public ProbeLocation(System.Windows.Point uiOffset, PlatePos2D probeCenter, string tag, Length holderOffset)
 		{
 			UIOffset = uiOffset;
 			ProbeCenter = probeCenter;
@@ -29,6 +29,6 @@ namespace Lanlefen.Plate
 
 		public PlatePos2D ProbeCenter { get; private set; }
 
-		public Point UIOffset { get; private set; }
+		public System.Windows.Point UIOffset { get; private set; }
 	}
 }

@@ -8,7 +8,7 @@ namespace Lanlefen.Plate
     /// <summary>
     /// Four probes in a 2 x 2 grid plus eight wash wells.
     /// </summary>
-    public class ProbePlate : PlateBase, IProbePlate
+    public class ProbePlate : PlateBase, IProbePlate, IWashPlate
     {
         public ProbePlate()
         {

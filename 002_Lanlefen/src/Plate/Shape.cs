@@ -173,8 +173,8 @@ namespace Lanlefen.Plate
 
         /// <summary>
         /// Without points the shape origin is the answer. Otherwise the start candidate is the
-        /// plate origin, not the first grid point, so a grid point only wins if it lies strictly
-        /// closer to the target than the plate origin does.
+        /// first grid point, and a later grid point only wins if it lies strictly closer to the
+        /// target.
         /// </summary>
         public PlatePos2D GetNearestPoint(PlatePos2D originShape, PlatePos2D point)
         {
@@ -183,7 +183,7 @@ namespace Lanlefen.Plate
                 return originShape;
             }
 
-            var currentNearestPoint = new PlatePos2D(Length.Zero, Length.Zero);
+            var currentNearestPoint = Point.GetOrigin(originShape, this.Points, 1, 1);
 
             for (var xRepetition = 1; xRepetition <= this.Points.XRepetition; xRepetition++)
             {

@@ -9,13 +9,13 @@ namespace Lanlefen.Devices
     {
         /// <summary>
         /// Finds the one public, concrete class in namespace ns implementing T, searching the
-        /// assemblies in the program's folder whose file name starts with assemblyPrefix. Null when
-        /// there is none.
+        /// assemblies in the program's folder (where this assembly lies) whose file name starts
+        /// with assemblyPrefix. Null when there is none.
         /// </summary>
         /// <exception cref="InvalidOperationException">More than one class qualifies.</exception>
         public static Type FindSingleTypeImplementing<T>(string ns, string assemblyPrefix)
         {
-            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            var folder = Path.GetDirectoryName(typeof(TypeHelper).Assembly.Location);
             var types = Directory.GetFiles(folder, assemblyPrefix + "*.dll")
                 .SelectMany(file => GetLoadableTypes(Assembly.LoadFrom(file)))
                 .Where(t => t.IsPublic && t.IsClass && !t.IsAbstract && t.Namespace == ns && typeof(T).IsAssignableFrom(t))
