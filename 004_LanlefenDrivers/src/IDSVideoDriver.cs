@@ -552,9 +552,9 @@ namespace Lanlefen.Drivers
                 SetLongExposure(false);
                 double exposureMs = newExposure.ToMilliseconds();
                 // Frame rate is chosen so the exposure fills 90% of the frame period, then coerced
-                // to FrameRateRange. Example: 20 ms gives 1/(0.9*0.020) = 55.6 fps before
-                // coercion.
-                double newFrameRate = FrameRateRange.Coerce(1/(0.9*newExposure.ToSeconds()));
+                // to FrameRateRange. Example: 20 ms gives a period of 0.020/0.9 s, so 0.9/0.020 = 45
+                // fps before coercion.
+                double newFrameRate = FrameRateRange.Coerce(0.9/newExposure.ToSeconds());
                 double dummy;
                 // The frame rate is written before the exposure so the new exposure is applied
                 // against the new frame period.
@@ -1352,7 +1352,7 @@ namespace Lanlefen.Drivers
                 return false;
             }
 
-            if (activePixelClockIndex - 1 < 0)
+            if (activePixelClockIndex == 0)
             {
                 logger.Warn("Cannot lower pixel clock any further. Ignoring further transfer errors.");
                 ignoreTransferErrors = true;

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Lanlefen.Drivers
 {
-    internal class IDSVideoSettings : ICameraSettings
+    internal class IDSVideoSettings : ICameraSettings, INotifyPropertyChanged, IHaveQuickSettings, IPresetSupport
     {
         // QV names
         protected const string QV_EXPOSURE_TIME = "Exposure Time";
@@ -228,7 +228,7 @@ namespace Lanlefen.Drivers
 
         private void AutoGain_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "Value")
+            if (e.PropertyName == "SelectedValue")
             {
                 // Whether Gain is listed depends on AutoGain, so the list has to be rebuilt.
                 Invalidate();

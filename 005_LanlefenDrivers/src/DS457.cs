@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
-using Lanlefen.Utilities;
 using log4net;
 
 namespace Lanlefen.Drivers

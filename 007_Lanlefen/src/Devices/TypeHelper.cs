@@ -18,12 +18,25 @@ namespace Lanlefen.Devices
             var folder = Path.GetDirectoryName(typeof(TypeHelper).Assembly.Location);
             var types = Directory.GetFiles(folder, assemblyPrefix + "*.dll")
                 .SelectMany(file => GetLoadableTypes(Assembly.LoadFrom(file)))
-                .Where(t => t.IsPublic && t.IsClass && !t.IsAbstract && t.Namespace == ns && typeof(T).IsAssignableFrom(t))
+                .Where(t => t.IsPublic && t.IsClass && !t.IsAbstract && t.Namespace == ns && Implements<T>(t))
                 .Distinct()
                 .ToList();
             if (types.Count > 1)
                 throw new InvalidOperationException("More than one driver implements " + typeof(T) + ": " + string.Join(", ", types));
             return types.SingleOrDefault();
+        }
+
+        private static bool Implements<T>(Type type)
+        {
+            try
+            {
+                return typeof(T).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose fields need an absent assembly cannot be loaded, so it is no driver.
+                return false;
+            }
         }
 
         private static Type[] GetLoadableTypes(Assembly assembly)
