@@ -7,12 +7,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Documents;
 using log4net;
-using IDrivesHeads;
 using System.Threading;
-using Drivers.MotorolaDS457;
-using Lanlefen.Core;
-using DTaskTypes;
-using Configuration;
 using System.Collections;
 
 namespace Lanlefen

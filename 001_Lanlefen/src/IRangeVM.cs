@@ -1,4 +1,3 @@
-using Lanlefen.Lim.Helpers;
 using System.ComponentModel;
 
 namespace Lanlefen

@@ -150,7 +150,7 @@ namespace Lanlefen {
 			s.window_ontop = avm.StayOnTop;
 			s.pressureItems = avm.PressureControlVM.ReadPressureSetConfig();
 			// The threshold is always stored in mbar, whatever unit is shown.
-			s.flowLeakCheckThreshold = avm.PressureControlVM.FlowLeakCheckThreshold.QuantifiedValue.ToUnitString(Shared.Pressure.PressureUnits.MBar);
+			s.flowLeakCheckThreshold = avm.PressureControlVM.FlowLeakCheckThreshold.QuantifiedValue.ToUnitString(Pressure.PressureUnits.MBar);
 			Settings.Default.Save();
 		}
 

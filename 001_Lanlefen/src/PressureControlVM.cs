@@ -173,7 +173,7 @@ namespace Lanlefen
             }
         }
 
-        internal Range<Time> DurationRange
+        public Range<Time> DurationRange
         {
             get
             {
@@ -434,6 +434,14 @@ namespace Lanlefen
                 }
                 pctrl.Startup(OnAsyncErr);
 
+                // The gains start from the controller's own; a change of one sends all four.
+                float pPressure, iPressure, pVacuum, iVacuum;
+                pctrl.GetControlLoopConfig(out pPressure, out iPressure, out pVacuum, out iVacuum);
+                PPressureGain = CreateGain("P Pressure Gain", pPressure);
+                IPressureGain = CreateGain("I Pressure Gain", iPressure);
+                PVacuumGain = CreateGain("P Vacuum Gain", pVacuum);
+                IVacuumGain = CreateGain("I Vacuum Gain", iVacuum);
+
                 Range = pctrl.Range;
 
                 // With no configured presets, default to range minimum, 0 mbar and range maximum.
@@ -510,13 +518,13 @@ namespace Lanlefen
                     pctrl.LoadCurrentPressure(out pressure, out measured, out _);
                     pctrl.LoadFlowDifferentialPressure(out flow, out temperature);
 
-                    // Rolling average of the new sample and up to two previous ones, always
-                    // divided by RollingAverageCount. It is computed before the shift, so the new
+                    // Rolling average of the new sample and up to two previous ones, divided by
+                    // the number of samples averaged. It is computed before the shift, so the new
                     // value is not counted twice. Example: stored 10 and 12 mbar, new 14 gives (10
-                    // + 12 + 14) / 3 = 12 mbar.
+                    // + 12 + 14) / 3 = 12 mbar; the very first sample is its own average.
                     var cnt = Math.Min(RollingAverageCount - 1, pressureValuesCount);
                     var third = pressureValues.Take(cnt).Sum();
-                    var avg = (third + pressure.ToMillibar()) / RollingAverageCount;
+                    var avg = (third + pressure.ToMillibar()) / (cnt + 1);
 
                     // Shift the history one slot right so index 0 always holds the newest raw
                     // sample and the oldest drops off once MaxValues are stored. Array.Copy
@@ -678,6 +686,13 @@ namespace Lanlefen
                 pctrl = null;
             }
             BannerBoxVM.Dispose();
+        }
+
+        private QuantifiedValueType<float> CreateGain(string title, float value)
+        {
+            var gain = new QuantifiedValueType<float>(title, value, null, SynchStrategies.None);
+            gain.PropertyChanged += PID_SynchRequired;
+            return gain;
         }
 
         private void PID_SynchRequired(object sender, PropertyChangedEventArgs e)

@@ -1,4 +1,3 @@
-using Lanlefen.Core;
 using Lanlefen.PressureItems;
 using Microsoft.Surface.Presentation.Controls;
 using System;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Microsoft.Surface.Presentation.Controls;
-using Drivers.IDSVideo;
 
 namespace Lanlefen
 {

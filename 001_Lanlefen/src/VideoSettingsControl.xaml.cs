@@ -1,7 +1,5 @@
-using Lanlefen.Header.VM;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using Drivers.IDSVideo;
 using System.Windows;
 
 namespace Lanlefen

@@ -1,4 +1,3 @@
-using Lanlefen.Header.VM;
 using System;
 using System.Diagnostics;
 using System.Windows;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Lanlefen.Drivers
@@ -96,16 +97,16 @@ namespace Lanlefen.Drivers
             CantileverName = name.Item1;
             Manufacturer = manufacturer.Item1;
             ServerPath = serverPath.Item1;
-            // uint.Parse and double.Parse use the current culture, so decimal separators in the
-            // data must match it.
-            CantileverId = uint.Parse(cantileverId.Item1);
-            SpringConstant = double.Parse(springConstant.Item1);
-            Length = double.Parse(length.Item1);
-            Width = double.Parse(width.Item1);
-            ResonanceAirFrequency = double.Parse(resonanceAirFrequency.Item1);
-            ResonanceLiquidFrequency = double.Parse(resonanceLiquidFrequency.Item1);
-            QAir = double.Parse(qAir.Item1);
-            QLiquid = double.Parse(qLiquid.Item1);
+            // Numbers are read in the invariant culture: the barcode's format does not depend on
+            // the machine's culture.
+            CantileverId = uint.Parse(cantileverId.Item1, CultureInfo.InvariantCulture);
+            SpringConstant = double.Parse(springConstant.Item1, CultureInfo.InvariantCulture);
+            Length = double.Parse(length.Item1, CultureInfo.InvariantCulture);
+            Width = double.Parse(width.Item1, CultureInfo.InvariantCulture);
+            ResonanceAirFrequency = double.Parse(resonanceAirFrequency.Item1, CultureInfo.InvariantCulture);
+            ResonanceLiquidFrequency = double.Parse(resonanceLiquidFrequency.Item1, CultureInfo.InvariantCulture);
+            QAir = double.Parse(qAir.Item1, CultureInfo.InvariantCulture);
+            QLiquid = double.Parse(qLiquid.Item1, CultureInfo.InvariantCulture);
 
 
         }
@@ -189,8 +190,8 @@ namespace Lanlefen.Drivers
             // get characters
             var pos = previousBlock.Item2;
 
-            // all characters processed < max
-            if (data.Count() < pos)
+            // all characters processed: a read at the very end finds no field
+            if (data.Count() <= pos)
                 return new Tuple<string, int>(null, pos);
 
             // Get the sub array from range

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using Lanlefen;
+using Lanlefen.Drivers;
+using Lanlefen.PressureItems;
+using Xunit;
+
+namespace Cora.Tests
+{
+    public class ProgramTests
+    {
+        private static SinglePressure Single(double mbar, Time duration) => new SinglePressure(Pressure.FromMillibar(mbar)) { Duration = duration };
+
+        [Fact]
+        public void PresetsAreWrittenAndReadBack()
+        {
+            var sequence = new PressureSequence { Repetitions = 3 };
+            sequence.Add(Single(50, Time.FromSeconds(2)));
+            sequence.Add(Single(-20.5, DurationHelper.Infinity));
+            var presets = new PressureItem[] { new SinglePressure(Pressure.FromMillibar(-800)), Single(12.5, Time.FromMilliseconds(400)), sequence };
+
+            var read = PressureItemSerializer.ReadFrom(PressureItemSerializer.WriteToXml(presets));
+
+            Assert.Equal(presets.Length, read.Count);
+            Assert.All(presets.Zip(read, (written, back) => written.IsSame(back)), Assert.True);
+            Assert.True(DurationHelper.IsInfinite(read[2].Duration));
+        }
+
+        [Fact]
+        public void DurationTextRoundTrips()
+        {
+            Time parsed;
+            foreach (var duration in new[] { Time.FromMilliseconds(400), Time.FromSeconds(90), DurationHelper.Infinity })
+            {
+                Assert.True(DurationHelper.TryParse(DurationHelper.ToString(duration), out parsed));
+                Assert.Equal(DurationHelper.ToString(duration), DurationHelper.ToString(parsed));
+            }
+            Assert.Equal("∞", DurationHelper.ToString(DurationHelper.Infinity));
+            Assert.False(DurationHelper.TryParse("soon", out parsed));
+            Assert.False(DurationHelper.TryParse("", out parsed));
+        }
+
+        [Fact]
+        public void SelectorLeavesOutItemsOutsideTheRanges()
+        {
+            var selector = new PressureItemSelector(new Range<Pressure>(Pressure.FromMillibar(-200), Pressure.FromMillibar(200)),
+                new Range<Time>(Time.FromMilliseconds(100), Time.FromSeconds(3600)));
+            var tooHighInSequence = new PressureSequence();
+            tooHighInSequence.Add(Single(10, Time.FromSeconds(1)));
+            tooHighInSequence.Add(Single(500, Time.FromSeconds(1)));
+            var source = new PressureItem[] { Single(150, DurationHelper.Infinity), Single(-800, DurationHelper.Infinity), Single(0, Time.FromMilliseconds(10)), tooHighInSequence };
+            var target = new List<PressureItem>();
+
+            selector.CloneTo(source, target);
+
+            Assert.True(source[0].IsSame(Assert.Single(target)));
+            Assert.NotSame(source[0], target[0]);
+        }
+
+        private class FakePressureControl : IPressureControl
+        {
+            public List<FlowMeasurementItem> Readings = new List<FlowMeasurementItem>();
+            public Pressure Applied;
+            public bool Capturing;
+
+            public PressureScheduler PressureScheduler => null;
+            public void ApplyPressureTarget(Pressure value) => Applied = value;
+            public void StartCapturingFlowData() => Capturing = true;
+            public List<FlowMeasurementItem> StopCapturingFlowData()
+            {
+                Capturing = false;
+                return Readings;
+            }
+        }
+
+        [Fact]
+        public void FlowMeasurementJudgesTheFlowAgainstTheThreshold()
+        {
+            var control = new FakePressureControl();
+            var vm = new FlowMeasurementVM(control, Pressure.FromPascal(0.2)) { MeasurementDuration = Time.FromMilliseconds(1), TestPressure = "80 mbar" };
+            control.Readings.Add(new FlowMeasurementItem(Pressure.FromPascal(0.1), Pressure.FromMillibar(80), Pressure.FromMillibar(80)));
+            control.Readings.Add(new FlowMeasurementItem(Pressure.FromPascal(-0.15), Pressure.FromMillibar(80), Pressure.FromMillibar(80)));
+
+            vm.Measure().Wait();
+            Assert.Equal(80, control.Applied.ToMillibar());
+            Assert.False(control.Capturing);
+            Assert.True(vm.IsLeakTight);
+
+            control.Readings.Add(new FlowMeasurementItem(Pressure.FromPascal(-0.5), Pressure.FromMillibar(80), Pressure.FromMillibar(80)));
+            vm.Measure().Wait();
+            Assert.False(vm.IsLeakTight);
+            Assert.Equal(-0.5, vm.MaxFlow.Value.To(Pressure.PressureUnits.Pascal), 9);
+        }
+
+        [Fact]
+        public void FavouriteCameraIsStoredAndNoneReadsBackAsNone()
+        {
+            var doc = new XmlDocument();
+            var root = (XmlElement)doc.AppendChild(doc.CreateElement("FavoriteCamera"));
+            CameraInfoSerializer.WriteToXml(doc, root, null);
+            Assert.Null(CameraInfoSerializer.ReadFrom(root));
+
+            CameraInfoSerializer.WriteToXml(doc, root, new CameraInfo(new IDSCameraInformation { SerialNumber = "4102", CameraID = 2 }));
+            var read = CameraInfoSerializer.ReadFrom(root);
+            Assert.Equal("4102", read.SerialNumber);
+            Assert.Equal(2, read.CameraId);
+            Assert.False(read.IsPresent);
+        }
+
+        private const string FullCode = "1<Vendor<http://127.0.0.1/c<1019<Probe A<0.5<120.25<30<1000<2000<1.5<2.5<";
+
+        [Fact]
+        public void CantileverCodeIsDecodedWhateverTheCulture()
+        {
+            var previous = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                foreach (var culture in new[] { CultureInfo.InvariantCulture, new CultureInfo("de-DE") })
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    var code = new CantileverBarcodeV1(Encoding.ASCII.GetBytes(FullCode));
+                    Assert.Equal("Probe A", code.CantileverName);
+                    Assert.Equal(1019u, code.CantileverId);
+                    Assert.Equal(0.5, code.SpringConstant);
+                    Assert.Equal(120.25, code.Length);
+                    Assert.Equal(2.5, code.QLiquid);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public void CantileverCodeMissingItsLastFieldNamesIt()
+        {
+            var truncated = FullCode.Substring(0, FullCode.Length - "2.5<".Length);
+            var e = Assert.Throws<ArgumentException>(() => new CantileverBarcodeV1(Encoding.ASCII.GetBytes(truncated)));
+            Assert.Contains("QLiquid", e.Message);
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("/dev/no-such-port")]
+        public void BarcodeToolOnABadPortPublishesTheError(string port)
+        {
+            var vm = new BarcodeVM { PortName = port };
+            var failed = new ManualResetEventSlim();
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(BarcodeVM.HasError) && vm.HasError) failed.Set(); };
+
+            vm.IsBarcodeToolShown = true;
+
+            Assert.True(failed.Wait(10000));
+            Assert.False(string.IsNullOrEmpty(vm.ErrorMessage));
+            vm.Dispose();
+            Assert.Equal(port, vm.PortName);
+        }
+    }
+}
