@@ -413,8 +413,10 @@ namespace Lanlefen
 
         private void RunVideo()
         {
-            // Buffers are reallocated for each session to match the current frame size.
+            // Buffers are reallocated for each session to match the current frame size, so the
+            // first frame of each opening becomes the new reference.
             referenceImage = new byte[frameSize];
+            resetDiffOnNextImg = true;
             diffImage = new byte[frameSize];
             currentImage = new byte[frameSize];
             try
