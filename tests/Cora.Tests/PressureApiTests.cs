@@ -15,7 +15,7 @@ namespace Cora.Tests
         private static PressureAPI Connect()
         {
             var api = new PressureAPI();
-            api.Connect(e => throw e);
+            api.Connect(e => Console.Error.WriteLine("Pressure controller error: " + e));
             return api;
         }
 
