@@ -75,11 +75,6 @@ namespace Lanlefen
             return SerialNumber?.GetHashCode() ?? 0;
         }
 
-        public override string ToString()
-        {
-            return CameraId + " (" + SerialNumber + ")";
-        }
-
         private void Set<T>(ref T field, T value, [CallerMemberName] string name = "")
         {
             if (Equals(field, value))

@@ -13,20 +13,12 @@ namespace Lanlefen
             PixelWidth = pixelWidth;
             PixelHeight = pixelHeight;
             Stride = stride;
-            DpiX = dpiX;
-            DpiY = dpiY;
             Format = format;
-            Palette = palette;
-            IsColor = isColor;
         }
 
         public int PixelWidth { get; private set; }
         public int PixelHeight { get; private set; }
         public int Stride { get; private set; }
-        public double DpiX { get; private set; }
-        public double DpiY { get; private set; }
         public PixelFormat Format { get; private set; }
-        public BitmapPalette Palette { get; private set; }
-        public bool IsColor { get; private set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Lanlefen
 {
     /// <summary>
     /// Length, stored in mm. ToString writes "number mm" without loss in the invariant culture, and
-    /// FromUnitString reads it back (also µm, um, nm and m); ToUnitString picks µm or mm by size for
+    /// FromUnitString reads it back (also µm); ToUnitString picks µm or mm by size for
     /// display.
     /// </summary>
     public struct Length : IComparable<Length>, IEquatable<Length>
@@ -48,11 +48,8 @@ namespace Lanlefen
                 throw new FormatException("Not a length: " + text);
             switch (parts[1])
             {
-                case "nm": return FromMicrometer(value / 1000);
-                case "µm":
-                case "um": return FromMicrometer(value);
+                case "µm": return FromMicrometer(value);
                 case "mm": return FromMillimeter(value);
-                case "m": return FromMillimeter(value * 1000);
                 default: throw new FormatException("Unknown length unit: " + text);
             }
         }
@@ -79,11 +76,6 @@ namespace Lanlefen
             return new Length(l1.millimeter - l2.millimeter);
         }
 
-        public static Length operator -(Length l)
-        {
-            return new Length(-l.millimeter);
-        }
-
         public static Length operator *(Length l, double d)
         {
             return new Length(l.millimeter * d);
@@ -97,11 +89,6 @@ namespace Lanlefen
         public static Length operator /(Length l, double d)
         {
             return new Length(l.millimeter / d);
-        }
-
-        public static double operator /(Length l1, Length l2)
-        {
-            return l1.millimeter / l2.millimeter;
         }
 
         public static bool operator <(Length l1, Length l2)
@@ -122,16 +109,6 @@ namespace Lanlefen
         public static bool operator >=(Length l1, Length l2)
         {
             return l1.CompareTo(l2) >= 0;
-        }
-
-        public static bool operator ==(Length l1, Length l2)
-        {
-            return l1.Equals(l2);
-        }
-
-        public static bool operator !=(Length l1, Length l2)
-        {
-            return !l1.Equals(l2);
         }
 
         public bool Equals(Length other)

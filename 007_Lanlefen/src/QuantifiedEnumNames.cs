@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace Lanlefen
 {
@@ -10,11 +9,6 @@ namespace Lanlefen
     {
         public QuantifiedEnumNames(string title, T value, SynchStrategies synchStrategy) : base(title, value, synchStrategy)
         {
-        }
-
-        public IEnumerable<string> Names
-        {
-            get { return Enum.GetNames(typeof(T)); }
         }
 
         public string SelectedValue

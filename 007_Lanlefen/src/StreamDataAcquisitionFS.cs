@@ -13,11 +13,8 @@ namespace Lanlefen
 
         public StreamDataAcquisitionFS(double frequencyHz, int capacity)
         {
-            FrequencyHz = frequencyHz;
             Capacity = capacity;
         }
-
-        public double FrequencyHz { get; private set; }
 
         public int Capacity { get; private set; }
 

@@ -19,16 +19,6 @@ namespace Lanlefen
             return new Temperature(celsius);
         }
 
-        public double ToCelsius()
-        {
-            return celsius;
-        }
-
-        public override string ToString()
-        {
-            return $"{celsius:0.##} °C";
-        }
-
         public int CompareTo(Temperature other)
         {
             return celsius.CompareTo(other.celsius);

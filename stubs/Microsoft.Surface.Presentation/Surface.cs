@@ -37,7 +37,6 @@ namespace Microsoft.Surface.Presentation
         public DragDropEffects AllowedEffects { get; set; }
         public object Data { get; set; }
         public FrameworkElement CurrentTarget { get; set; }
-        public IInputElement Visual { get; set; }
 
         public Point GetPosition(IInputElement relativeTo)
         {

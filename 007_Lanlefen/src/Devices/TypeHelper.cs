@@ -19,7 +19,6 @@ namespace Lanlefen.Devices
             var types = Directory.GetFiles(folder, assemblyPrefix + "*.dll")
                 .SelectMany(file => GetLoadableTypes(Assembly.LoadFrom(file)))
                 .Where(t => t.IsPublic && t.IsClass && !t.IsAbstract && t.Namespace == ns && Implements<T>(t))
-                .Distinct()
                 .ToList();
             if (types.Count > 1)
                 throw new InvalidOperationException("More than one driver implements " + typeof(T) + ": " + string.Join(", ", types));

@@ -109,6 +109,5 @@ namespace Lanlefen.Drivers
     /// </summary>
     public class SpectroscopyPhaseDescriptor
     {
-        public string Name { get; set; }
     }
 }
