@@ -111,7 +111,7 @@ namespace Lanlefen {
 		}
 
 		private void MainWindow_Activated(object sender, EventArgs e) {
-			if(Settings.Default.window_ontop) {
+			if(this.vm.StayOnTop) {
 				this.Topmost = true;
 			}
 		}
@@ -119,7 +119,7 @@ namespace Lanlefen {
 		private void MainWindow_Deactivated(object sender, EventArgs e) {
 			// While the stay-on-top setting is on, the window takes focus back whenever it loses
 			// it.
-			if(Settings.Default.window_ontop) {
+			if(this.vm.StayOnTop) {
 				this.Topmost = true;
 				this.Activate();
 			}

@@ -84,7 +84,17 @@ namespace Lanlefen
         {
             if (banner != null)
             {
-                ImageSource = new BitmapImage(banner.ImageUri);
+                var image = new BitmapImage(banner.ImageUri);
+                // While it downloads the image is a placeholder whose size the box would take,
+                // so the box gets it once it is there.
+                if (image.IsDownloading)
+                {
+                    image.DownloadCompleted += (sender, args) => ImageSource = image;
+                }
+                else
+                {
+                    ImageSource = image;
+                }
             }
         }
 

@@ -1,8 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using Lanlefen;
@@ -14,6 +19,32 @@ namespace Cora.Tests
 {
     public class ProgramTests
     {
+        private static Dictionary<string, byte[]> CompiledXaml(Assembly assembly)
+        {
+            using (var reader = new ResourceReader(assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources")))
+            {
+                return reader.Cast<DictionaryEntry>().ToDictionary(entry => (string)entry.Key, entry =>
+                {
+                    var bytes = new MemoryStream();
+                    ((Stream)entry.Value).CopyTo(bytes);
+                    return bytes.ToArray();
+                });
+            }
+        }
+
+        [Fact]
+        public void AppFindsItsWindowAndTheDictionariesItMerges()
+        {
+            var program = CompiledXaml(typeof(BarcodeVM).Assembly);
+            var library = CompiledXaml(typeof(BannerBoxVM).Assembly);
+            var merged = Regex.Matches(Encoding.UTF8.GetString(program["app.baml"]), @"/Lanlefen;component/([\w/]+)\.xaml").Cast<Match>()
+                .Select(m => m.Groups[1].Value.ToLowerInvariant() + ".baml").ToList();
+
+            Assert.Equal(2, merged.Count);
+            Assert.All(merged, name => Assert.True(library.ContainsKey(name), name));
+            Assert.Contains("mainwindow.baml", program.Keys);
+        }
+
         private static SinglePressure Single(double mbar, Time duration) => new SinglePressure(Pressure.FromMillibar(mbar)) { Duration = duration };
 
         [Fact]
