@@ -9,8 +9,8 @@ using System.Windows.Input;
 namespace Lanlefen
 {
     /// <summary>
-    /// Leak check: applies the test pressure, captures the flow readings for a while, and tells
-    /// whether the flow stayed under the threshold.
+    /// Leak check: applies the test pressure, lets it settle, captures the flow readings for a
+    /// while, and tells whether the flow stayed under the threshold.
     /// </summary>
     public class FlowMeasurementVM : INotifyPropertyChanged, IErrorProvider
     {
@@ -34,6 +34,11 @@ namespace Lanlefen
         public Pressure Threshold { get; }
 
         public Time MeasurementDuration { get; set; } = Time.FromSeconds(5);
+
+        /// <summary>
+        /// How long the test pressure settles before the readings count.
+        /// </summary>
+        public Time SettlingTime { get; set; } = Time.FromSeconds(1);
 
         public ICommand MeasureCmd { get; }
 
@@ -129,7 +134,9 @@ namespace Lanlefen
                     Pressure pressure;
                     if (!Pressure.TryParse(TestPressure, out pressure))
                         throw new FormatException("'" + TestPressure + "' is no pressure");
-                    pressureControl.ApplyPressureTarget(pressure);
+                    // Through the scheduler, so that a running sequence stops changing the setpoint.
+                    pressureControl.PressureScheduler.Apply(pressure);
+                    Task.Delay(TimeSpan.FromMilliseconds(SettlingTime.ToMilliseconds())).Wait();
                     pressureControl.StartCapturingFlowData();
                     Task.Delay(TimeSpan.FromMilliseconds(MeasurementDuration.ToMilliseconds())).Wait();
                     Evaluate(pressureControl.StopCapturingFlowData());

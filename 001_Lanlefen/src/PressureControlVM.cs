@@ -51,6 +51,7 @@ namespace Lanlefen
         private bool isPCtrlRunning;
         private bool captureFlowData;
         private List<FlowMeasurementItem> flowData;
+        private bool pressureSetsLoaded;
         #endregion
         public BannerBoxVM BannerBoxVM { get; private set; }
         public QuantifiedValuePressurePascal FlowLeakCheckThreshold { get; private set; }
@@ -173,7 +174,7 @@ namespace Lanlefen
             }
         }
 
-        public Range<Time> DurationRange
+        internal Range<Time> DurationRange
         {
             get
             {
@@ -386,7 +387,8 @@ namespace Lanlefen
 
         public XmlDocument ReadPressureSetConfig()
         {
-            return PressureItemSerializer.WriteToXml(PressureSets);
+            // Until a connection fills PressureSets, the configured presets are kept as they are.
+            return PressureItemSerializer.WriteToXml(pressureSetsLoaded ? PressureSets : configuredPressureSets);
         }
 
         #endregion
@@ -462,6 +464,7 @@ namespace Lanlefen
 
                     var toadd = configuredPressureSets.Where(item => !PressureSets.Any(item.IsSame));
                     selector.CloneTo(toadd, PressureSets);
+                    pressureSetsLoaded = true;
                 });
 
                 if (FlowSensorSupported)

@@ -9,6 +9,7 @@ using System.Resources;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Threading;
 using System.Xml;
 using Lanlefen;
 using Lanlefen.Drivers;
@@ -93,39 +94,76 @@ namespace Cora.Tests
             Assert.NotSame(source[0], target[0]);
         }
 
+        /// <summary>
+        /// Like the controller, its output follows a new target only some time after it is set;
+        /// the flow is 0.5 Pa per mbar of output pressure.
+        /// </summary>
         private class FakePressureControl : IPressureControl
         {
-            public List<FlowMeasurementItem> Readings = new List<FlowMeasurementItem>();
-            public Pressure Applied;
-            public bool Capturing;
+            private static readonly TimeSpan Lag = TimeSpan.FromMilliseconds(100);
+            private Pressure previous = Pressure.FromMillibar(1000);
+            private DateTime targetSet;
+            private List<FlowMeasurementItem> readings = new List<FlowMeasurementItem>();
 
-            public PressureScheduler PressureScheduler => null;
-            public void ApplyPressureTarget(Pressure value) => Applied = value;
-            public void StartCapturingFlowData() => Capturing = true;
+            public FakePressureControl() => PressureScheduler = new PressureScheduler(this, Dispatcher.CurrentDispatcher);
+
+            public PressureScheduler PressureScheduler { get; }
+            public Pressure Target { get; private set; } = Pressure.FromMillibar(1000);
+            public void ApplyPressureTarget(Pressure value)
+            {
+                previous = Target;
+                Target = value;
+                targetSet = DateTime.Now;
+            }
+            private void Read(Pressure output) => readings.Add(new FlowMeasurementItem(Pressure.FromPascal(output.ToMillibar() / 2), output, Target));
+            public void StartCapturingFlowData()
+            {
+                readings = new List<FlowMeasurementItem>();
+                if (DateTime.Now - targetSet < Lag) Read(previous);
+            }
             public List<FlowMeasurementItem> StopCapturingFlowData()
             {
-                Capturing = false;
-                return Readings;
+                Read(Target);
+                return readings;
             }
         }
 
         [Fact]
-        public void FlowMeasurementJudgesTheFlowAgainstTheThreshold()
+        public void HeldSequenceGoesOnWithNextAndItsHeldEndStartsNoTimer()
         {
             var control = new FakePressureControl();
-            var vm = new FlowMeasurementVM(control, Pressure.FromPascal(0.2)) { MeasurementDuration = Time.FromMilliseconds(1), TestPressure = "80 mbar" };
-            control.Readings.Add(new FlowMeasurementItem(Pressure.FromPascal(0.1), Pressure.FromMillibar(80), Pressure.FromMillibar(80)));
-            control.Readings.Add(new FlowMeasurementItem(Pressure.FromPascal(-0.15), Pressure.FromMillibar(80), Pressure.FromMillibar(80)));
+            var scheduler = control.PressureScheduler;
+            var sequence = new PressureSequence();
+            sequence.Add(Single(100, Time.FromSeconds(2)));
+            sequence.Add(Single(200, DurationHelper.Infinity));
+            var pending = new ManualResetEventSlim();
+            scheduler.PropertyChanged += (s, e) => { if (scheduler.NextPressure != null) pending.Set(); };
+
+            scheduler.Apply(sequence);
+            Assert.True(pending.Wait(5000));
+            Assert.True(scheduler.CanSuspend);
+            scheduler.SuspendCmd.Execute(null);
+            Assert.False(scheduler.CanSuspend);
+            Assert.Equal(200, scheduler.NextPressure.Pressure.ToMillibar());
+
+            scheduler.ApplyNextPressureCmd.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => control.Target.ToMillibar() == 200, 5000));
+            Assert.False(scheduler.CanSuspend);
+        }
+
+        [Fact]
+        public void FlowMeasurementJudgesTheSettledFlowAgainstTheThreshold()
+        {
+            var control = new FakePressureControl();
+            var vm = new FlowMeasurementVM(control, Pressure.FromPascal(60)) { MeasurementDuration = Time.FromMilliseconds(1), SettlingTime = Time.FromMilliseconds(200), TestPressure = "100 mbar" };
 
             vm.Measure().Wait();
-            Assert.Equal(80, control.Applied.ToMillibar());
-            Assert.False(control.Capturing);
+            Assert.Equal(50, vm.MaxFlow.Value.To(Pressure.PressureUnits.Pascal), 9);
             Assert.True(vm.IsLeakTight);
 
-            control.Readings.Add(new FlowMeasurementItem(Pressure.FromPascal(-0.5), Pressure.FromMillibar(80), Pressure.FromMillibar(80)));
+            vm.TestPressure = "200 mbar";
             vm.Measure().Wait();
             Assert.False(vm.IsLeakTight);
-            Assert.Equal(-0.5, vm.MaxFlow.Value.To(Pressure.PressureUnits.Pascal), 9);
         }
 
         [Fact]

@@ -4,17 +4,18 @@ namespace Lanlefen.PressureItems
 {
     /// <summary>
     /// Durations of pressure items, which may be infinite: held until something else is applied.
-    /// Infinity is not above 0 ms, so the scheduler starts no timer for it.
+    /// Infinity is a finite -1 ms: not above 0 ms, so the scheduler starts no timer for it, and the
+    /// plotter can still scale by it.
     /// </summary>
     public static class DurationHelper
     {
         private const string InfinitySign = "\u221E";
 
-        public static Time Infinity => Time.FromMilliseconds(double.NegativeInfinity);
+        public static Time Infinity => Time.FromMilliseconds(-1);
 
         public static bool IsInfinite(Time duration)
         {
-            return double.IsInfinity(duration.ToMilliseconds());
+            return duration.ToMilliseconds() == Infinity.ToMilliseconds();
         }
 
         public static bool IsFinite(Time duration)
