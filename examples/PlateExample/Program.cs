@@ -7,18 +7,24 @@ namespace PlateExample
 {
     /// <summary>
     /// Loads the user plate named on the command line, or builds one, validates it, lists its wash
-    /// wells and saves it.
+    /// wells and saves it when it is valid.
     /// </summary>
     internal static class Program
     {
         private static void Main(string[] args)
         {
             UserPlate plate = args.Length > 0 ? UserPlate.Deserialize(args[0]) : BuildPlate();
-            Console.WriteLine("Plate '{0}' ({1}) is {2}", plate.Name, plate.Size, plate.Validate() ? "valid" : "invalid");
+            bool valid = plate.Validate();
+            Console.WriteLine("Plate '{0}' ({1}) is {2}", plate.Name, plate.Size, valid ? "valid" : "invalid");
 
             foreach (IWashWell well in plate.WashWellSet)
                 Console.WriteLine("Wash well {0} at ({1}, {2})", well.UIName, well.WashPosition.X, well.WashPosition.Y);
 
+            if (!valid)
+            {
+                Console.WriteLine("An invalid plate is not saved");
+                return;
+            }
             string file = Path.Combine(Path.GetTempPath(), "example-plate.xml");
             plate.Save(file);
             Console.WriteLine("Saved to " + file);

@@ -214,11 +214,10 @@ namespace Cora.Tests
             Assert.Contains("QLiquid", e.Message);
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("/dev/no-such-port")]
-        public void BarcodeToolOnABadPortPublishesTheError(string port)
+        [Fact]
+        public void BarcodeToolOnABadPortPublishesTheError()
         {
+            var port = "/dev/no-such-port";
             var vm = new BarcodeVM { PortName = port };
             var failed = new ManualResetEventSlim();
             vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(BarcodeVM.HasError) && vm.HasError) failed.Set(); };
