@@ -161,8 +161,9 @@ namespace Cora.Tests
             Assert.Equal(50, vm.MaxFlow.Value.To(Pressure.PressureUnits.Pascal), 9);
             Assert.True(vm.IsLeakTight);
 
-            vm.TestPressure = "200 mbar";
+            vm.TestPressure = "-200 mbar";
             vm.Measure().Wait();
+            Assert.Equal(-100, vm.MaxFlow.Value.To(Pressure.PressureUnits.Pascal), 9);
             Assert.False(vm.IsLeakTight);
         }
 
