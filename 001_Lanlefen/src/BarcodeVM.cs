@@ -33,8 +33,15 @@ namespace Lanlefen
             get => portName;
             set
             {
+                if (portName == value)
+                    return;
                 portName = value;
                 NotifyPropertyChanged();
+                if (IsBarcodeToolShown)
+                {
+                    StopReading();
+                    BeginReadBarcodes();
+                }
             }
         }
 

@@ -34,6 +34,7 @@ namespace Cora.Tests
                 foreach (var body in bodies)
                 {
                     var context = listener.GetContext();
+                    context.Response.KeepAlive = false;
                     var json = new MemoryStream();
                     new DataContractJsonSerializer(body.GetType()).WriteObject(json, body);
                     context.Response.ContentLength64 = json.Length;

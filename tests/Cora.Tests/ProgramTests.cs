@@ -226,9 +226,15 @@ namespace Cora.Tests
             vm.IsBarcodeToolShown = true;
 
             Assert.True(failed.Wait(10000));
+            var first = vm.Error;
             Assert.False(string.IsNullOrEmpty(vm.ErrorMessage));
+
+            failed.Reset();
+            vm.PortName = "/dev/no-such-port-2";
+
+            Assert.True(failed.Wait(10000));
+            Assert.NotSame(first, vm.Error);
             vm.Dispose();
-            Assert.Equal(port, vm.PortName);
         }
     }
 }
