@@ -117,11 +117,10 @@ namespace Lanlefen {
 		}
 
 		private void MainWindow_Deactivated(object sender, EventArgs e) {
-			// While the stay-on-top setting is on, the window takes focus back whenever it loses
-			// it.
+			// While the stay-on-top setting is on, the window stays above others when it loses
+			// focus, without taking the focus back.
 			if(this.vm.StayOnTop) {
 				this.Topmost = true;
-				this.Activate();
 			}
 		}
 

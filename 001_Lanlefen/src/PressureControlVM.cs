@@ -409,7 +409,10 @@ namespace Lanlefen
             {
                 Error = null;
 
-                // Release a driver left from an earlier connection before loading a new one.
+                // The poll loop of an earlier connection releases its driver when it ends, so it
+                // is awaited first; a driver left without a poll loop is released here.
+                pollTask?.Wait();
+                pollTask = null;
                 if (pctrl != null)
                 {
                     pctrl.Disconnect();

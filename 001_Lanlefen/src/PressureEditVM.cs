@@ -114,6 +114,7 @@ namespace Lanlefen
                 // selected.
                 if (RootItem.IsActive)
                     selectedItem = null;
+                Validate();
                 // An empty name tells bindings that every property changed, so all values and
                 // error texts are read again.
                 NotifyPropertyChanged(string.Empty);
@@ -131,7 +132,7 @@ namespace Lanlefen
                 uint uintValue;
                 if (!TryParseRepetition(value, out uintValue))
                     repetitionsValueError = string.Format("Value must be an integer greater than 0 or '{0}'", "\u221E");
-                if (uintValue <= 0)
+                else if (uintValue <= 0)
                     repetitionsValueError = "Value must be greater than 0";
                 // uint.MaxValue stands for endless repetition, and ReFormat shows any count above
                 // int.MaxValue as the infinity sign.
@@ -244,7 +245,11 @@ namespace Lanlefen
         {
             var indexToSelect = -1;
             if (ReferenceEquals(item, SelectedItem))
+            {
+                // Nothing stays selected when the only item goes.
                 indexToSelect = Math.Min(RootItem.Sequence.IndexOf(item), RootItem.Sequence.Count - 2);
+                SelectedItem = null;
+            }
             RootItem.Remove(item);
             NotifyPropertyChanged("IsSequence");
             Validate();

@@ -113,10 +113,9 @@ namespace Lanlefen
     {
       lock (visitorSync)
       {
-        if (NextPressure == null)
-          return;
-        // the pressure will be applied automatically, dont call apply again
-        if (DateTime.Now >= NextPressure.SwitchDate && pressureTimer.IsEnabled)
+        // A next item shown without a countdown (a switch under 1 s or after a held item) is
+        // skipped to as well; the pressure will be applied automatically, dont call apply again
+        if (NextPressure != null && DateTime.Now >= NextPressure.SwitchDate && pressureTimer.IsEnabled)
           return;
         // TimerElapsed releases the waiting visitor, which then applies the next item at once.
         activeVisitor?.TimerElapsed();

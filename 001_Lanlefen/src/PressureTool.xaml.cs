@@ -41,9 +41,9 @@ namespace Lanlefen
 
         private void PressureTool_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // The cast throws if the new DataContext is not a PressureControlVM, and a null
-            // context makes the next call fail.
-            vm = (PressureControlVM)e.NewValue;
+            // A DataContext that is null or not a PressureControlVM leaves nothing to plot.
+            vm = e.NewValue as PressureControlVM;
+            if (vm == null) return;
             vm.SetPlottingAction(new Action<IEnumerable<Point>>(DrawMultiPath));
             // The size is pushed here as well as on canvas resize so the view model has a plot
             // size before the first SizeChanged.
@@ -60,8 +60,9 @@ namespace Lanlefen
             vm.BannerBoxVM.BeginShowBanner(AdornerDecorator, Dispatcher);
 
 
-            // Replaces the list made at construction, so the drawing code sees the polylines that
-            // are actually in the grid.
+            // Replaces the list made at construction or at an earlier load, so the drawing code
+            // sees the polylines that are actually in the grid.
+            foreach (var old in segments) canvasGrid.Children.Remove(old);
             segments = new List<Polyline>();
             // Only 64 polylines exist, so DrawMultiPath covers at most 64 * 63 + 1 = 4033 points;
             // a longer curve would index past the end of the list.

@@ -179,11 +179,14 @@ namespace Lanlefen
             
             // Keeps at most one box checked. Any Unchecked this causes on other items leaves the
             // new choice alone, because Item_Unchecked only clears a favourite equal to the
-            // unchecked item.
-            foreach (var info in CameraInfos)
+            // unchecked item. The timer thread changes the list under camInfoSync.
+            lock (camInfoSync)
             {
-                if (info != camInfo)
-                    info.IsFavorite = false;
+                foreach (var info in CameraInfos)
+                {
+                    if (info != camInfo)
+                        info.IsFavorite = false;
+                }
             }
         }
 

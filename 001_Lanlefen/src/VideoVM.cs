@@ -342,10 +342,11 @@ namespace Lanlefen
                 NotifyPropertyChanged("DiffFeed");
                 cancellationToken?.Dispose();
                 cancellationToken = new CancellationTokenSource();
-                // This must be true before the task starts, or the loop would exit at once.
+                // These must be true before the task starts, or the loop would exit at once, and a
+                // loop that fails at once could not clear IsVideoRunning.
+                IsVideoRunning = true;
                 runVideo = true;
                 Task.Run(new Action(RunVideo));
-                IsVideoRunning = true;
                 // The field is already true when opened through the property, so this returns
                 // early without re-initializing.
                 IsVideoToolShown = true;
@@ -358,6 +359,9 @@ namespace Lanlefen
             }
             catch (Exception ex)
             {
+                // A running capture loop releases the camera when it ends; a camera without one
+                // is released here.
+                if (runVideo) runVideo = false; else video?.Dispose();
                 StartStopText = "Open Camera";
                 Error = ex;
                 return;

@@ -152,6 +152,27 @@ namespace Cora.Tests
         }
 
         [Fact]
+        public void NextMovesOnWithoutACountdownAndAnEndedCountdownStops()
+        {
+            var control = new FakePressureControl();
+            var scheduler = control.PressureScheduler;
+            var sequence = new PressureSequence();
+            sequence.Add(Single(100, Time.FromMilliseconds(500)));
+            sequence.Add(Single(200, Time.FromSeconds(2)));
+
+            scheduler.Apply(sequence);
+            Assert.True(SpinWait.SpinUntil(() => control.Target.ToMillibar() == 100, 5000));
+            Assert.Null(scheduler.NextPressure);
+            scheduler.ApplyNextPressureCmd.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => control.Target.ToMillibar() == 200, 5000));
+
+            var passed = new PressureSwitch(Pressure.FromMillibar(300), DateTime.Now);
+            passed.StartCountdown(Dispatcher.CurrentDispatcher);
+            passed.StopCountdown();
+            Assert.Null(passed.DueTime);
+        }
+
+        [Fact]
         public void FlowMeasurementJudgesTheSettledFlowAgainstTheThreshold()
         {
             var control = new FakePressureControl();

@@ -161,13 +161,18 @@ namespace Lanlefen.PressureItems
 
             if (range <= 0) // both pressures are the same i.e. straight line
             {
-                // A flat line gets the range 0 to 2p, or 2p to 0 for negative p, so it sits
-                // mid-height.
+                // A flat line gets the range 0 to 2p, or 2p to 0 for negative p, or -1 to 1 mbar at
+                // 0 mbar, so it sits mid-height.
                 var p = pressures[0].Pressure.ToMillibar();
                 if (p > 0)
                 {
                     minP = Pressure.FromMillibar(0);
                     maxP = Pressure.FromMillibar(2 * p);
+                }
+                else if (p == 0)
+                {
+                    minP = Pressure.FromMillibar(-1);
+                    maxP = Pressure.FromMillibar(1);
                 }
                 else
                 {

@@ -48,8 +48,12 @@ namespace Lanlefen.PressureItems
 
         public void StopCountdown()
         {
-            timer.Stop();
-            timer.Tick -= Update;
+            // No timer runs once the countdown has ended or when it never started.
+            if (timer != null)
+            {
+                timer.Stop();
+                timer.Tick -= Update;
+            }
             timer = null;
             DueTime = null;
         }
@@ -74,8 +78,10 @@ namespace Lanlefen.PressureItems
             if (SwitchDate <= now) return TimeSpan.Zero;
 
             var diff = SwitchDate - now;
-            // The display rounds up to whole seconds. Example: 2.3 s left shows 0:00:03.
-            DueTime = TimeSpan.FromSeconds(Math.Ceiling(diff.TotalSeconds)).ToString(@"%h\:mm\:ss");
+            // The display rounds up to whole seconds and counts whole days in the hours. Example:
+            // 2.3 s left shows 0:00:03, 25 h left shows 25:00:00.
+            var due = TimeSpan.FromSeconds(Math.Ceiling(diff.TotalSeconds));
+            DueTime = (int)due.TotalHours + due.ToString(@"\:mm\:ss");
             var remainder = diff.Milliseconds;
             // The first tick waits out the sub-second remainder, 300 ms in that example, so later
             // ticks land on second boundaries and then run every 1 s.

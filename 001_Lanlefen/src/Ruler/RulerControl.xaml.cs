@@ -55,6 +55,8 @@ namespace Lanlefen.Ruler
                 // instance.
                 updateModelDelegate = (_, args) => { UpdateModel(newvm, args); };
                 newvm.PropertyChanged += updateModelDelegate;
+                // A view model whose range is already there gets its model at once.
+                if (newvm.Range != null) UpdateModel(newvm, new PropertyChangedEventArgs(nameof(newvm.Range)));
             }
         }
         private void UpdateModel(IRangeVM pvm, PropertyChangedEventArgs args)
