@@ -31,8 +31,8 @@ namespace Lanlefen
         public override void Execute(object parameter)
         {
             // The cast relies on CanExecute having accepted the parameter; a parameter of another
-            // type throws InvalidCastException here.
-            Action.Invoke((T) parameter);
+            // type throws InvalidCastException here. No parameter gives the type's default.
+            Action.Invoke(parameter == null ? default(T) : (T) parameter);
         }
     }
 }

@@ -115,6 +115,8 @@ namespace Lanlefen
 				webClient.OpenReadCompleted += delegate(object sender, OpenReadCompletedEventArgs args)
 				{
 					exception = args.Error;
+					// Only the answer matters, so the opened stream is closed at once.
+					if (args.Error == null) args.Result.Dispose();
 
 					var webException = args.Error as WebException;
 					if (webException != null && webException.Status == WebExceptionStatus.ProtocolError)
@@ -206,12 +208,9 @@ namespace Lanlefen
 			}
 		}
 
-		/// <summary>
-		/// This wait handle is never disposed, unlike the ones in ExistsFile and UploadData.
-		/// </summary>
 		private static byte[] DownloadData(WebClient webClient, Uri source, CancellationToken cancellationToken)
 		{
-			EventWaitHandle waitHandle = new AutoResetEvent(false);
+			using EventWaitHandle waitHandle = new AutoResetEvent(false);
 			byte[] downloadData = null;
 			Exception exception = null;
 
@@ -296,7 +295,7 @@ namespace Lanlefen
 		{
 			byte[] reply = null;
 
-			EventWaitHandle waitHandle = new AutoResetEvent(false);
+			using EventWaitHandle waitHandle = new AutoResetEvent(false);
 			Exception exception = null;
 			webClient.UploadFileCompleted += delegate(object sender, UploadFileCompletedEventArgs args)
 			{
@@ -332,11 +331,12 @@ namespace Lanlefen
 		}
 
 		/// <summary>
-		/// The reply is decoded with StreamReader's default UTF-8 detection. Callers only reach
-		/// here after a successful transfer.
+		/// The reply is decoded with StreamReader's default UTF-8 detection. A transfer cancelled
+		/// before it started has no reply and gives null.
 		/// </summary>
 		private static string DecodeResponse(byte[] reply)
 		{
+			if (reply == null) return null;
 			using (var stream = new MemoryStream(reply))
 			{
 				using (var reader = new StreamReader(stream))
@@ -466,7 +466,7 @@ namespace Lanlefen
 					}
 				}
 
-				// On cancellation before the start, webResponse is still null at this point.
+				// On cancellation before the start, webResponse is still null, and no names are read.
 				return ParseListResponse(webResponse, cancellationToken);
 			}
 
@@ -480,7 +480,7 @@ namespace Lanlefen
 
 				try
 				{
-					using (var stream = webResponse.GetResponseStream())
+					using (var stream = webResponse?.GetResponseStream())
 					{
 						if (stream == null)
 						{
@@ -508,7 +508,7 @@ namespace Lanlefen
 				}
 				finally
 				{
-					webResponse.Close();
+					webResponse?.Close();
 				}
 
 				return uris;

@@ -80,6 +80,14 @@ namespace Cora.Tests
         }
 
         [Fact]
+        public void TransfersCancelledBeforeTheStartGiveNothing()
+        {
+            var cancelled = new CancellationToken(true);
+            Assert.Empty(NetUtils.Ftp.List(new Uri("ftp://localhost/plates"), new NetworkCredential(), cancelled));
+            Assert.Null(NetUtils.SerializeJsonAndUpload(new BannerIndex(), new Uri("http://localhost/banners"), null, cancelled));
+        }
+
+        [Fact]
         public void LogLinesRoundTrip()
         {
             var line = BinaryLogFormatter.FormatForEncryption(SystemLogMessage.Action_ResetUI, "a;b \n c");

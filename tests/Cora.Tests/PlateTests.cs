@@ -88,6 +88,23 @@ namespace Cora.Tests
             var well = (Rectangle)plate.Layers[0].Patterns[0].Repeatable;
             var nearest = well.GetNearestPoint(Pos(20, 20), Pos(0, 0));
             Assert.Equal(Pos(18, 18), nearest);
+
+            var oval = new Ellipse(new Size2D(Mm(10), Mm(4)));
+            Assert.True(oval.IsPointInShape(Pos(4, 0)));
+            Assert.False(oval.IsPointInShape(Pos(0, 3)));
+        }
+
+        [Fact]
+        public void ClonesLeaveTheirSourceAlone()
+        {
+            var plate = WellPlate();
+            ((UserPlate)plate.Clone()).Layers.Add(new ZLayer("top", Mm(10)));
+            Assert.Single(plate.Layers);
+
+            var empty = new EmptyPlate { Name = "Blank", TravelHeight = Mm(40) };
+            var copy = empty.Clone();
+            Assert.Equal("Blank", copy.Name);
+            Assert.Equal(40, copy.TravelHeight.ToMillimeter());
         }
 
         [Fact]

@@ -26,6 +26,16 @@ namespace Cora.Tests
         }
 
         [Fact]
+        public void CommandWithoutAParameterGetsTheDefault()
+        {
+            int? received = null;
+            var command = new DelegateCmd<int>(value => received = value);
+            Assert.True(command.CanExecute(null));
+            command.Execute(null);
+            Assert.Equal(0, received);
+        }
+
+        [Fact]
         public void RangeChecksAndCoerces()
         {
             var range = new Range<Pressure>(Pressure.FromMillibar(-200), Pressure.FromMillibar(200));

@@ -578,8 +578,8 @@ namespace Lanlefen.Controls
 
         private void SelectAll_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var self = sender as OrderableListBox;
-            if (self == null) { return; }
+            // The binding sits on each row container, so the sender is a row and not the list.
+            var self = this;
             // Select-all is ignored during a drag.
             if (self.dragCursor != null) { return; }
             switch (self.SelectionMode)

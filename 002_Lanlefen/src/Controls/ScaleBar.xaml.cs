@@ -63,9 +63,9 @@ namespace Lanlefen.Controls
             if (MicrometersPerPixel == 0d)
                 return new Size(0, 0); // not initialized-magic value, to prevent empty renders and return values.
 
-            // Auto sizing passes an infinite width, so the largest finite double stands in and
-            // Log10 gets a finite number.
-            var micrometersInWidth = (double.IsInfinity(constraint.Width) ? double.MaxValue : constraint.Width) * MicrometersPerPixel;
+            // Auto sizing passes an infinite width, so the parent's width stands in and the bar
+            // scales to its parent.
+            var micrometersInWidth = (double.IsInfinity(constraint.Width) ? (Parent as FrameworkElement)?.ActualWidth ?? 0 : constraint.Width) * MicrometersPerPixel;
 
             // Picks the largest power of ten not above the available length, then halves it if it
             // would fill more than half. For example, 300 px at 2 µm/px gives 600 µm, so 100 µm

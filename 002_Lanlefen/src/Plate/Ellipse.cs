@@ -33,8 +33,9 @@ namespace Lanlefen.Plate
             double x = point.X.ToMillimeter();
             double y = point.Y.ToMillimeter();
 
-            // Strict comparison: points exactly on the circle count as outside.
-            return (Math.Pow(x, 2) + Math.Pow(y, 2)) < Math.Pow(this.Radius.ToMillimeter(), 2);
+            // Each axis is scaled by its own half side. Strict comparison: points exactly on the
+            // ellipse count as outside.
+            return Math.Pow(x / (this.Size.X.ToMillimeter() / 2), 2) + Math.Pow(y / (this.Size.Y.ToMillimeter() / 2), 2) < 1;
         }
 
         #endregion

@@ -67,7 +67,7 @@
         
         public virtual bool ArePointsInSameArea(PlatePos2D a, PlatePos2D b)
         {
-            return false;
+            return IsPointInSampleArea(a) == IsPointInSampleArea(b);
         }
         
         /// <summary>
@@ -129,7 +129,7 @@
         }
 
         /// <summary>
-        /// Copies nothing and does not call the base, so a clone keeps its constructor defaults.
+        /// Copies the name as well as what the base copies.
         /// </summary>
         public override void MergeFrom(IPlate p)
         {
@@ -137,6 +137,8 @@
             {
                 throw new System.ArgumentException("Argument is not of type " + GetType());
             }
+            base.MergeFrom(p);
+            Name = p.Name;
         }
     }
 

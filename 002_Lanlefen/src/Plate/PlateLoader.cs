@@ -139,7 +139,9 @@ namespace Lanlefen.Plate
             foreach (var defaultPlateResourceName in a.GetManifestResourceNames().Where(
                 r => r.StartsWith(resourceNamePrefix)))
             {
-                UserPlate p = UserPlate.Deserialize(XDocument.Load(a.GetManifestResourceStream(defaultPlateResourceName)));
+                UserPlate p;
+                using (var stream = a.GetManifestResourceStream(defaultPlateResourceName))
+                    p = UserPlate.Deserialize(XDocument.Load(stream));
                 p.Type = type;
                 result.Add(p);
             }

@@ -420,13 +420,14 @@ namespace Lanlefen.Plate
 
             this.ContentOffset = other.ContentOffset;
             this.Description = other.Description;
-            // The layer list is shared by reference, not copied, so a clone and its source change
-            // each other's layers.
-            this.Layers = other.Layers;
+            // The layer list is copied, so adding or removing layers on a clone leaves its source
+            // alone.
+            this.Layers = new List<ZLayer>(other.Layers);
             this.Name = other.Name;
             this.PlateHeight = other.PlateHeight;
             this.Size = other.Size;
             this.TravelHeight = other.TravelHeight;
+            this.Type = other.Type;
         }
 
         private Pattern GetShape(PlatePos2D bbOffset, out int xRep, out int yRep)
