@@ -302,11 +302,14 @@ namespace Lanlefen.Drivers
         public void LoadCurrentPressure(out Pressure currentPressure, out Pressure currentPressureReservoir, out Pressure currentVacuumReservoir)
         {
             byte[] result;
+            Pressure target;
             // This lock is shared with SetPressure, so the poll thread's reads and a caller's
-            // ApplyPressure never interleave on the protocol.
+            // ApplyPressure never interleave on the protocol, and the target read with the reply
+            // is the one it answers.
             lock (pressureCommLock)
             {
                 result = SendReceive(Commands.ReadPressure);
+                target = targetPressure;
             }
 
             var offset = 4;
@@ -314,7 +317,7 @@ namespace Lanlefen.Drivers
             // on the sign of the last target sent. A target of 0 mbar or above reads offset 4, and
             // a negative target reads offset 12. With a negative target the reply must therefore
             // hold at least 16 bytes.
-            if (targetPressure.ToMillibar() < 0)
+            if (target.ToMillibar() < 0)
                 offset = 12;
             var pressureFloat = BitConverter.ToSingle(result, offset);
 

@@ -155,7 +155,19 @@ namespace Lanlefen.Drivers
             buffer[0] = (byte)buffer.Length;
             buffer[1] = command.CommandId;
             Array.Copy(command.Payload, 0, buffer, HEADER_SIZE, command.Payload.Length);
-            usbDriver.Write(buffer, buffer.Length);
+            try
+            {
+                usbDriver.Write(buffer, buffer.Length);
+            }
+            catch
+            {
+                // A command that never went out is not pending, so its id stays usable.
+                lock (pendingCommands)
+                {
+                    pendingCommands.Remove(command.CommandId);
+                }
+                throw;
+            }
         }
 
         private void AwaitResponse(SynchronizationWrapper command, int timeout)
@@ -236,9 +248,8 @@ namespace Lanlefen.Drivers
                     }
 
                     // Checked after every byte, so a frame with no payload (length 2) completes
-                    // right after its id. A length below 2 never matches and the parser keeps
-                    // collecting data bytes.
-                    if (parsingState == ParsingState.ExpectingData && (length - HEADER_SIZE) == buf.Count)   // frame is finished
+                    // right after its id, and so does a frame whose length is below 2.
+                    if (parsingState == ParsingState.ExpectingData && (length - HEADER_SIZE) <= buf.Count)   // frame is finished
                     {
                         PressureControllerFwMessage message = new PressureControllerFwMessage(commandId, buf.ToArray());
 
@@ -257,10 +268,13 @@ namespace Lanlefen.Drivers
                         else
                         {
                             // Every pending command receives unmatched messages; only the logging
-                            // variant keeps them.
-                            foreach (SynchronizationWrapper logCommand in pendingCommands.Values)
+                            // variant keeps them. Senders change the map under its lock.
+                            lock (pendingCommands)
                             {
-                                logCommand.AddMessage(message);
+                                foreach (SynchronizationWrapper logCommand in pendingCommands.Values)
+                                {
+                                    logCommand.AddMessage(message);
+                                }
                             }
                             if (MessageReceived != null)
                             {

@@ -206,12 +206,12 @@ namespace Lanlefen.Drivers
 
         private void Invalidate()
         {
+            // The cached list is dropped so the next read of List rebuilds it with the current auto
+            // settings, whether or not a handler is attached.
+            list = null;
             var action = PropertyChanged;
             if (action != null)
             {
-                // When a handler is attached, the cached list is dropped so the next read of List
-                // rebuilds it with the current auto settings.
-                list = null;
                 action(this, new PropertyChangedEventArgs("List"));
             }
         }

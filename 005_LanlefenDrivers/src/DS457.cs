@@ -133,8 +133,9 @@ namespace Lanlefen.Drivers
         }
 
         /// <summary>
-        /// Runs on the serial port's event thread. It takes every byte buffered at that moment
-        /// unparsed, and the bytes of the latest event replace any earlier ones.
+        /// Runs on the serial port's event thread. A barcode can arrive over several events, so it
+        /// reads on until no byte follows within 50 ms, and only then hands the bytes over; the
+        /// next reply then starts clean.
         /// </summary>
         private void OnDataReady(object sender, SerialDataReceivedEventArgs e)
         {
@@ -144,10 +145,15 @@ namespace Lanlefen.Drivers
             }
 
             var data = new List<byte>();
-            while (port.BytesToRead > 0)
+            do
             {
-                data.Add((byte)port.ReadByte());
+                while (port.BytesToRead > 0)
+                {
+                    data.Add((byte)port.ReadByte());
+                }
+                Thread.Sleep(50);
             }
+            while (port.BytesToRead > 0);
             logger.Debug($"Received interrupt data: {string.Join(",", data)}");
 
             barcodeData = data;
@@ -349,8 +355,8 @@ namespace Lanlefen.Drivers
                 while (true)
                 {
                     // Never set, so each wait ends only with a barcode or an exception, and the
-                    // loop never exits.
-                    var abort = new ManualResetEvent(false);
+                    // loop never exits. Each pass releases its handle.
+                    using var abort = new ManualResetEvent(false);
                     var barcode = reader.AwaitBarcode(abort);
                     Console.WriteLine("Received barcode: " + string.Join("", barcode.Select(x => (char)x)));
                     Thread.Sleep(1500);

@@ -35,15 +35,23 @@ namespace Lanlefen {
             }
 
             driver = new PressureControllerDriver();
-            driver.Connect();
+            try {
+                driver.Connect();
 
-            // Background errors from the driver are forwarded to the handler given to this call.
-            driver.Startup(ex => asyncHandler(ex));
+                // Background errors from the driver are forwarded to the handler given to this call.
+                driver.Startup(ex => asyncHandler(ex));
 
-            if (driver.Features.HasFlag(PressureControllerFeatures.FlowSensor)) {
-                if (!driver.EnableFlowSensor()) {
-                    throw new InitializationException(FLOW_SENSOR_INIT_FAIL, nameof(IPressureControllerDriver));
+                if (driver.Features.HasFlag(PressureControllerFeatures.FlowSensor)) {
+                    if (!driver.EnableFlowSensor()) {
+                        throw new InitializationException(FLOW_SENSOR_INIT_FAIL, nameof(IPressureControllerDriver));
+                    }
                 }
+            } catch {
+                // A driver that did not come up fully is disconnected and released, so the
+                // device counts as not open.
+                driver.Dispose();
+                driver = null;
+                throw;
             }
 
             // Set only after connect, startup and, when fitted, flow sensor enable have all
@@ -56,8 +64,7 @@ namespace Lanlefen {
         /// Reads the pressure range of the instrument
         /// </summary>
         public void ReadPressureRange(out double minPressure, out double maxPressure) {
-            // This tests driver, not initializedDriver. Since driver is assigned before startup,
-            // the check passes even if Connect threw after creating it.
+            // This tests driver, not initializedDriver; a Connect that threw has cleared it.
             if (driver == null) {
                 throw new InvalidOperationException(DEVICE_NOT_OPEN);
             }
