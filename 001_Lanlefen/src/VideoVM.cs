@@ -361,7 +361,7 @@ namespace Lanlefen
             {
                 // A running capture loop releases the camera when it ends; a camera without one
                 // is released here.
-                if (runVideo) runVideo = false; else video?.Dispose();
+                if (IsVideoRunning) runVideo = false; else video?.Dispose();
                 StartStopText = "Open Camera";
                 Error = ex;
                 return;

@@ -663,9 +663,9 @@ namespace Lanlefen.Drivers
             }
             catch (Exception e)
             {
-                // Closing the protocol during Dispose or Shutdown makes the in-flight read throw.
-                // That expected failure is swallowed here rather than reported.
-                if (disposed || shuttingDown)
+                // Closing the protocol during Dispose, Shutdown or Disconnect makes the in-flight
+                // read throw. That expected failure is swallowed here rather than reported.
+                if (disposed || shuttingDown || !pollPressure)
                 {
                     return;
                 }
