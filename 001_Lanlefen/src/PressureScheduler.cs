@@ -113,8 +113,8 @@ namespace Lanlefen
     {
       lock (visitorSync)
       {
-        // A next item shown without a countdown (a switch under 1 s or after a held item) is
-        // skipped to as well; the pressure will be applied automatically, dont call apply again
+        // A waiting item without a countdown (a switch under 1 s or after a held item) is skipped
+        // to as well; the pressure will be applied automatically, dont call apply again
         if (NextPressure != null && DateTime.Now >= NextPressure.SwitchDate && pressureTimer.IsEnabled)
           return;
         // TimerElapsed releases the waiting visitor, which then applies the next item at once.

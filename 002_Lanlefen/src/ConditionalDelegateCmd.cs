@@ -45,8 +45,8 @@ namespace Lanlefen
         public override bool CanExecute(object parameter)
         {
             // Because of the short-circuit, the cast only sees a T or null; null comes from
-            // controls that pass no parameter.
-            return base.CanExecute(parameter) && condition.Invoke((T) parameter);
+            // controls that pass no parameter and gives the type's default.
+            return base.CanExecute(parameter) && condition.Invoke(parameter == null ? default(T) : (T) parameter);
         }
     }
 }

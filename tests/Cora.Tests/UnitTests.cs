@@ -33,6 +33,7 @@ namespace Cora.Tests
             Assert.True(command.CanExecute(null));
             command.Execute(null);
             Assert.Equal(0, received);
+            Assert.True(new ConditionalDelegateCmd<int>(value => { }, value => value == 0).CanExecute(null));
         }
 
         [Fact]
