@@ -28,8 +28,8 @@ namespace Lanlefen {
 		private readonly double DefaultMinWidth;
 
 		static MainWindow() {
-			var a = Assembly.GetExecutingAssembly();
-			var logger = LogManager.GetLogger(a, a.FullName);
+			var assembly = Assembly.GetExecutingAssembly();
+			var logger = LogManager.GetLogger(assembly, assembly.FullName);
 			logger.Info("software started.");
 		}
 
@@ -173,22 +173,22 @@ namespace Lanlefen {
 			if(!(t.Parent is FrameworkElement)) return;
 
 			var index = Grid.GetColumn(t);
-			ColumnDefinition col1 = null;
-			ColumnDefinition col2 = null;
+			ColumnDefinition rightColumn = null;
+			ColumnDefinition leftColumn = null;
 
 			switch(index) {
 			case 1:
-				col2 = this.column0;
-				col1 = this.column1;
+				leftColumn = this.column0;
+				rightColumn = this.column1;
 				break;
 			case 3:
-				// If video is not shown, we are looking at the gap between col1 and col2, but col1 will have size 0
+				// If video is not shown, we are looking at the gap between column0 and column2, as column1 has size 0
 				if(this.vm.VideoVM.IsVideoToolShown) {
-					col2 = this.column1;
-					col1 = this.column2;
+					leftColumn = this.column1;
+					rightColumn = this.column2;
 				} else {
-					col2 = this.column0;
-					col1 = this.column2;
+					leftColumn = this.column0;
+					rightColumn = this.column2;
 				}
 				break;
 			}
@@ -196,33 +196,33 @@ namespace Lanlefen {
 			// Both widths start from the rendered sizes, so a drag to the right grows the
 			// left-hand column and shrinks the right-hand one by the same amount; the two checks
 			// below move any overshoot back so neither column drops under its MinWidth.
-			double widthNew = col2.ActualWidth + e.HorizontalChange;
-			double width2New = col1.ActualWidth - e.HorizontalChange;
+			double leftWidth = leftColumn.ActualWidth + e.HorizontalChange;
+			double rightWidth = rightColumn.ActualWidth - e.HorizontalChange;
 
 			// resize left column to the left
-			if(widthNew < col2.MinWidth) {
+			if(leftWidth < leftColumn.MinWidth) {
 				// left column would be less than minimum, left column gets min width
-				col2.Width = new GridLength(col2.MinWidth);
+				leftColumn.Width = new GridLength(leftColumn.MinWidth);
 				// subtract change of actual width from positive change
-				double dWidth = col2.MinWidth - widthNew;
+				double dWidth = leftColumn.MinWidth - leftWidth;
 				// Example: MinWidth 300, actual 320, change -50 gives 270, so 30 is added back
 				// here, leaving left 300 and right grown by only 20.
-				widthNew += dWidth;
-				width2New -= dWidth;
+				leftWidth += dWidth;
+				rightWidth -= dWidth;
 			}
 			// resize right column to the right
-			if(width2New < col1.MinWidth) {
+			if(rightWidth < rightColumn.MinWidth) {
 				// right column would be less than minimum, right column gets min width
-				col1.Width = new GridLength(col1.MinWidth);
+				rightColumn.Width = new GridLength(rightColumn.MinWidth);
 				// subtract change of actual width from negative change
-				double dWidth = col1.MinWidth - width2New;
-				widthNew -= dWidth;
-				width2New += dWidth;
+				double dWidth = rightColumn.MinWidth - rightWidth;
+				leftWidth -= dWidth;
+				rightWidth += dWidth;
 			}
 
 			// Math.Max keeps a width at zero or above, since GridLength rejects negative values.
-			col2.Width = new GridLength(Math.Max(0, widthNew));
-			col1.Width = new GridLength(Math.Max(0, width2New));
+			leftColumn.Width = new GridLength(Math.Max(0, leftWidth));
+			rightColumn.Width = new GridLength(Math.Max(0, rightWidth));
 		}
 
 		private void Thumb_DragCompleted(object sender, DragCompletedEventArgs e) {
@@ -288,7 +288,7 @@ namespace Lanlefen {
 				this.SizeToContent = SizeToContent.Manual;
 				this.Width = this.stateToRestore.WindowSize.Width;
 				this.Height = this.stateToRestore.WindowSize.Height;
-				this.ResizeMode = System.Windows.ResizeMode.CanResize;
+				this.ResizeMode = ResizeMode.CanResize;
 
 				//if window is maximized collapsing to compact mode will lead to degenerate state where the window is bigger than when respread
 				//so we knowingly go back to normal size in this case
@@ -323,7 +323,7 @@ namespace Lanlefen {
 		}
 
 		private void MenuItem_ShowLogFiles_Click(object sender, RoutedEventArgs e) {
-			System.Diagnostics.Process.Start(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lanlefen", "Cora", "Logs"));
+			Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lanlefen", "Cora", "Logs"));
 		}
 
 		private void MenuItem_About_Click(object sender, RoutedEventArgs e) {

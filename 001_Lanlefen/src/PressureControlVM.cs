@@ -25,7 +25,7 @@ namespace Lanlefen
         private IList<PressureItem> configuredPressureSets;
         private Task pollTask;
         private Action<IEnumerable<Point>> plottingAction;
-        private Size plotRect;
+        private Size plotSize;
 
         private const int MaxValues = 750;
         private const int Delay = 40;
@@ -196,11 +196,11 @@ namespace Lanlefen
                 // The setter never stores the value; appliedPressure is assigned only in
                 // ApplyPressureTarget. A value equal to an existing SinglePressure preset is
                 // applied as that preset item.
-                var pvalue = Pressure.FromMillibar(value);
+                var pressure = Pressure.FromMillibar(value);
 
-                var prev = FindPressureItem(pvalue);
-                if (prev != null) PressureScheduler.Apply(prev);
-                else PressureScheduler.Apply(pvalue);
+                var preset = FindPressureItem(pressure);
+                if (preset != null) PressureScheduler.Apply(preset);
+                else PressureScheduler.Apply(pressure);
             }
         }
 
@@ -298,7 +298,7 @@ namespace Lanlefen
         }
 
         /// <summary>
-        /// Gets value indicates whether error filed is filled with information
+        /// Gets a value indicating whether the error field is filled with information
         /// </summary>
         public bool HasError => Error != null;
 
@@ -337,15 +337,17 @@ namespace Lanlefen
             }
         }
 
-        ////Gets the pressure scheduler instance
+        /// <summary>
+        /// Gets the pressure scheduler instance
+        /// </summary>
         public PressureScheduler PressureScheduler { get; set; }
         /// <summary>
         /// Sets the size of the plotting area on the view control
         /// </summary>
-        /// <param name="rect"><see cref="Size"/> to determine the plotting area</param>
-        public void SetPlotSize(Size rect)
+        /// <param name="size"><see cref="Size"/> to determine the plotting area</param>
+        public void SetPlotSize(Size size)
         {
-            plotRect = rect;
+            plotSize = size;
             RebuildPoints();
         }
 
@@ -399,8 +401,7 @@ namespace Lanlefen
         { 
             // Exact match only (CompareTo == 0), and only SinglePressure items are searched.
             // Returns null when nothing matches.
-            var pset = PressureSets.OfType<SinglePressure>().FirstOrDefault(item => item.Pressure.CompareTo(pressure) == 0);
-            return pset;
+            return PressureSets.OfType<SinglePressure>().FirstOrDefault(item => item.Pressure.CompareTo(pressure) == 0);
         }
 
         private void InitPCtrl()
@@ -482,7 +483,7 @@ namespace Lanlefen
                 IsPCtrlRunning = true;
 
                 NotifyPropertyChanged(nameof(FlowSensorSupported));
-                pollTask = Task.Run((Action)PollPCtrl);
+                pollTask = Task.Run(PollPCtrl);
             }
             catch (Exception ex)
             {
@@ -528,9 +529,9 @@ namespace Lanlefen
                     // the number of samples averaged. It is computed before the shift, so the new
                     // value is not counted twice. Example: stored 10 and 12 mbar, new 14 gives (10
                     // + 12 + 14) / 3 = 12 mbar; the very first sample is its own average.
-                    var cnt = Math.Min(RollingAverageCount - 1, pressureValuesCount);
-                    var third = pressureValues.Take(cnt).Sum();
-                    var avg = (third + pressure.ToMillibar()) / (cnt + 1);
+                    var previousCount = Math.Min(RollingAverageCount - 1, pressureValuesCount);
+                    var previousSum = pressureValues.Take(previousCount).Sum();
+                    var avg = (previousSum + pressure.ToMillibar()) / (previousCount + 1);
 
                     // Shift the history one slot right so index 0 always holds the newest raw
                     // sample and the oldest drops off once MaxValues are stored. Array.Copy
@@ -564,11 +565,11 @@ namespace Lanlefen
                     // accrued counts pixels per sample. Example: width 375 gives 0.5 px, so a
                     // point is plotted every second sample. Width 1500 gives 2 px, so a point is
                     // plotted every sample and older points move left 2 px.
-                    accrued += (plotRect.Width / MaxValues);
+                    accrued += (plotSize.Width / MaxValues);
                     if (accrued >= 1 && IsPlottingGraph)
                     {
                         //move old points.
-                        var newpoint = ToUIPoint(plotRect.Width, avg);
+                        var newpoint = ToUIPoint(plotSize.Width, avg);
                         
                         Array.Copy(plotPoints, 0, plotPoints, 1, plotPoints.Length - 1);
                         plotPoints[0] = newpoint;
@@ -637,7 +638,7 @@ namespace Lanlefen
         private void RebuildPoints()
         {
             // At most one point per pixel and never more than MaxValues points.
-            plotPoints = new Point[(int)Math.Min(plotRect.Width, PressureControlVM.MaxValues)];
+            plotPoints = new Point[(int)Math.Min(plotSize.Width, MaxValues)];
             double accrued = 0;
             int count = 0;
             
@@ -645,12 +646,12 @@ namespace Lanlefen
             // edge leftwards, using the same pixels-per-sample step as the poll loop.
             for (int i = 0; i < pressureValuesCount; i++)
             {
-                accrued += (plotRect.Width / PressureControlVM.MaxValues);
+                accrued += (plotSize.Width / MaxValues);
                 if (accrued >= 1)
                 {
                     accrued -= (int)accrued;
-                    var newpoint = ToUIPoint(plotRect.Width - i * (plotRect.Width / PressureControlVM.MaxValues), pressureValues[i]);
-                    plotPoints[count++] = (newpoint);
+                    var newpoint = ToUIPoint(plotSize.Width - i * (plotSize.Width / MaxValues), pressureValues[i]);
+                    plotPoints[count++] = newpoint;
                 }
             }
             
@@ -667,7 +668,7 @@ namespace Lanlefen
             // Maps pressure to y with higher pressure nearer the top, leaving (1 -
             // PressureMarginFactor) / 2 of the height free at each edge. Example: range 0–1000
             // mbar, height 200, factor 0.9, 750 mbar gives 200 × (250 × 0.9 / 1000 + 0.05) = 55.
-            double y = plotRect.Height * (((MaxPressure - pressure) * PressureMarginFactor) / PressureSpan + (1 - PressureMarginFactor) / 2.0);
+            double y = plotSize.Height * (((MaxPressure - pressure) * PressureMarginFactor) / PressureSpan + (1 - PressureMarginFactor) / 2.0);
             return new Point((int)width, (int)y);
         }
 

@@ -232,7 +232,7 @@ namespace Lanlefen
 
         private void AddPressure()
         {
-            var item = new SinglePressure(Pressure.FromMillibar(20));
+            var item = new SinglePressure(DefaultPressure);
             RootItem.Add(item);
             // Selecting the new item loads its values into the fields.
             SelectedItem = item;
@@ -291,9 +291,9 @@ namespace Lanlefen
         internal PressureItem GetResult()
         {
             var result = GetResultInternal();
-            var sp = result as SinglePressure;
-            if (sp != null)
-                sp.Duration = DurationHelper.Infinity;
+            var singlePressure = result as SinglePressure;
+            if (singlePressure != null)
+                singlePressure.Duration = DurationHelper.Infinity;
             return result;
         }
 

@@ -130,8 +130,7 @@ namespace Lanlefen
       {
         // The visitor keeps waiting, and only a skip or a stop moves it on.
         StopTimer();
-        var next = NextPressure;
-        next?.StopCountdown();
+        NextPressure?.StopCountdown();
       }
     }
 

@@ -27,9 +27,8 @@ namespace Lanlefen
         private Range<Time> DurationRange { get { return vm.DurationRange; } }
         #endregion
 
-        // Konstruktor
         /// <summary>
-        /// Konstruktor
+        /// Constructor
         /// </summary>
         public PressureTool()
         {
@@ -44,7 +43,7 @@ namespace Lanlefen
             // A DataContext that is null or not a PressureControlVM leaves nothing to plot.
             vm = e.NewValue as PressureControlVM;
             if (vm == null) return;
-            vm.SetPlottingAction(new Action<IEnumerable<Point>>(DrawMultiPath));
+            vm.SetPlottingAction(DrawMultiPath);
             // The size is pushed here as well as on canvas resize so the view model has a plot
             // size before the first SizeChanged.
             vm.SetPlotSize(this.RenderSize);
@@ -103,17 +102,17 @@ namespace Lanlefen
                     canvasGrid.Children.Add(singlePath);
                 }));
             }
-            var sg = new StreamGeometry();
-            using (var c = sg.Open())
+            var geometry = new StreamGeometry();
+            using (var context = geometry.Open())
             {
-                c.BeginFigure(points.First(), false, false);
-                c.PolyLineTo(points.ToArray(), true, false);
+                context.BeginFigure(points.First(), false, false);
+                context.PolyLineTo(points.ToArray(), true, false);
             }
             // Frozen so geometry built off the UI thread can be handed to the path on the
             // dispatcher thread.
-            sg.Freeze();
+            geometry.Freeze();
 
-            Dispatcher.Invoke(new Action(() => { singlePath.Data = sg; }));
+            Dispatcher.Invoke(new Action(() => { singlePath.Data = geometry; }));
         }
 
         private void DrawMultiPath(IEnumerable<Point> points)
@@ -121,24 +120,24 @@ namespace Lanlefen
             if (!this.segments.Any())
                 return;
 
-            int si = 0;
+            int segmentIndex = 0;
             // Counted once here so the enumeration is not repeated on every pass of the loop.
             var pointCount = points.Count();
-            Application c = Application.Current;
-            if (c == null) return;
+            Application application = Application.Current;
+            if (application == null) return;
             // Polylines are UI elements, so their points are set on the application dispatcher;
             // the plotting action may be called from another thread.
-            c.Dispatcher.Invoke(new Action(() =>
+            application.Dispatcher.Invoke(new Action(() =>
             {
                 // Consecutive chunks step by 63 but take 64 points, so each polyline starts on the
                 // last point of the one before and the curve has no gaps. Example: 130 points fill
                 // segments 0..2 with points 0-63, 63-126 and 126-129.
                 for (int i = 0; i < pointCount; i += 63)
-                    this.segments[si++].Points = new PointCollection(points.Skip(i).Take(64));
+                    this.segments[segmentIndex++].Points = new PointCollection(points.Skip(i).Take(64));
                 // Clears only the segments left over from a longer earlier curve, and stops at the
                 // first one that is already empty.
-                while (si < this.segments.Count && this.segments[si].Points != null)
-                    this.segments[si++].Points = null;
+                while (segmentIndex < this.segments.Count && this.segments[segmentIndex].Points != null)
+                    this.segments[segmentIndex++].Points = null;
             }));
         }
 
@@ -218,7 +217,7 @@ namespace Lanlefen
             PressureItem pressureSet = (PressureItem)src.DataContext;
             // A deep copy is added so that editing the clone later does not change the source
             // preset.
-            vm.PressureSets.Add((PressureItem)pressureSet.DeepCopy());
+            vm.PressureSets.Add(pressureSet.DeepCopy());
         }
 
         /// <summary>

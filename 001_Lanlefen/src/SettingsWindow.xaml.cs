@@ -85,7 +85,7 @@ namespace Lanlefen
             AppVM appVM = null;
             // DataContext can only be read on the UI thread, so it is fetched through the
             // Dispatcher.
-            this.Dispatcher.Invoke(() => { return appVM = this.DataContext as AppVM; });
+            this.Dispatcher.Invoke(() => { appVM = this.DataContext as AppVM; });
             if (appVM == null)
             {
                 return;

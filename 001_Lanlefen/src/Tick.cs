@@ -1,4 +1,3 @@
-using Lanlefen;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

@@ -22,17 +22,17 @@ namespace Lanlefen
         /// </summary>
         private void SurfaceButton_Click(object sender, RoutedEventArgs e)
         {
-            var vt = DataContext as VideoVM;
-            if (vt == null)
+            var videoVM = DataContext as VideoVM;
+            if (videoVM == null)
                 return;
 
-            if (vt.IsVideoRunning)
+            if (videoVM.IsVideoRunning)
             {
-                vt.BeginCloseCam();
+                videoVM.BeginCloseCam();
             }
             else
             {
-                vt.BeginInitCam();
+                videoVM.BeginInitCam();
             }
         }
         /// <summary>

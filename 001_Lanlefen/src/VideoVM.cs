@@ -43,7 +43,7 @@ namespace Lanlefen
         private bool canChangeVideoTool;
         /// <summary>
         /// The capture loop in RunVideo runs only while this is true. BeginCloseCam clears it, and
-        /// Initcam sets it before starting the loop.
+        /// InitCam sets it before starting the loop.
         /// </summary>
         private bool runVideo = false;         // set to false to stop loop of "RunVideo*"
         private Int32Rect frameRect;
@@ -69,10 +69,10 @@ namespace Lanlefen
         /// </summary>
         private readonly int WpfAccessTimeout = 1000;
         /// <summary>
-        /// BeginCloseCam cancels this so a pending UI write is abandoned. Initcam replaces it for
+        /// BeginCloseCam cancels this so a pending UI write is abandoned. InitCam replaces it for
         /// each session, because a cancelled source stays cancelled.
         /// </summary>
-        private CancellationTokenSource cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
         private Exception error;
         #endregion
@@ -162,7 +162,7 @@ namespace Lanlefen
             get { return isVideoToolShown; }
             set
             {
-                // Repeated assignments do nothing. This is also why Initcam can set this to true
+                // Repeated assignments do nothing. This is also why InitCam can set this to true
                 // without starting a second initialization.
                 if (isVideoToolShown == value)
                 {
@@ -242,7 +242,7 @@ namespace Lanlefen
             }
             IsVideoRunning = false;
             IsVideoDriverReady = false;
-            ThreadPool.QueueUserWorkItem(_ => Initcam());
+            ThreadPool.QueueUserWorkItem(_ => InitCam());
         }
 
         internal void BeginCloseCam()
@@ -256,7 +256,7 @@ namespace Lanlefen
             StartStopText = "Closing...";
             CanChangeVideoTool = false;
             runVideo = false;
-            cancellationToken.Cancel();
+            cancellationTokenSource.Cancel();
         }
         #endregion
 
@@ -280,7 +280,7 @@ namespace Lanlefen
         #endregion
 
         #region initialize camera thread
-        private void Initcam()
+        private void InitCam()
         {
             // Clears the error from the previous attempt.
             Error = null;
@@ -306,17 +306,17 @@ namespace Lanlefen
                 else
                 {
                     // Without a favorite, exactly one detected camera is required.
-                    var availVideoDriver = detector.DetectDevices();
-                    if (availVideoDriver.Count == 0)
+                    var availableDrivers = detector.DetectDevices();
+                    if (availableDrivers.Count == 0)
                     {
                         throw new InvalidOperationException("No camera available");
 
                     }
-                    if (availVideoDriver.Count > 1)
+                    if (availableDrivers.Count > 1)
                     {
                         throw new InvalidOperationException("More than one camera found. Please select a favorite camera in the settings.");
                     }
-                    currentVideo = availVideoDriver.Single();
+                    currentVideo = availableDrivers.Single();
                 }
                 video = currentVideo;
 
@@ -340,13 +340,13 @@ namespace Lanlefen
                 NotifyPropertyChanged("VideoFeed");
                 DiffFeed = diffFeedWB;
                 NotifyPropertyChanged("DiffFeed");
-                cancellationToken?.Dispose();
-                cancellationToken = new CancellationTokenSource();
+                cancellationTokenSource?.Dispose();
+                cancellationTokenSource = new CancellationTokenSource();
                 // These must be true before the task starts, or the loop would exit at once, and a
                 // loop that fails at once could not clear IsVideoRunning.
                 IsVideoRunning = true;
                 runVideo = true;
-                Task.Run(new Action(RunVideo));
+                Task.Run(RunVideo);
                 // The field is already true when opened through the property, so this returns
                 // early without re-initializing.
                 IsVideoToolShown = true;
@@ -404,7 +404,7 @@ namespace Lanlefen
                         diffFeedWB.WritePixels(frameRect, diffImage, settings.Stride, 0);
                     },
                     Priority,
-                    cancellationToken.Token,
+                    cancellationTokenSource.Token,
                     TimeSpan.FromMilliseconds(WpfAccessTimeout));
             }
             catch (TimeoutException)
@@ -447,7 +447,7 @@ namespace Lanlefen
         #region actual camera feed (since this tool has two) [members needed for binding]
 
         /// <summary>
-        /// These are assigned off the UI thread in Initcam and notified there by name.
+        /// These are assigned off the UI thread in InitCam and notified there by name.
         /// </summary>
         public ImageSource VideoFeed { get; private set; }
         public ImageSource DiffFeed { get; private set; }
@@ -489,32 +489,31 @@ namespace Lanlefen
                 return; //we dont have an image anyway
             }
 
-            var sfd = new SaveFileDialog()
+            var dialog = new SaveFileDialog()
             {
                 DefaultExt = ".png",
                 FileName = @"image_" + DateTime.Now.ToString(@"yyyy.MM.dd_HH.mm.ss") + @".png",
                 Filter = "png files (*.png)|*.png",
                 InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal)
             };
-            var res = sfd.ShowDialog();
-            if (res != true)
+            if (dialog.ShowDialog() != true)
             {
                 return; //result not confirmed
             }
             // The difference image goes next to the chosen file. For example, "scan.png" becomes
             // "scan.diff.png".
-            var diffFileName = Path.ChangeExtension(sfd.FileName, "diff.png");
+            var diffFileName = Path.ChangeExtension(dialog.FileName, "diff.png");
             try
             {
                 // If the first write fails, the difference image is not written.
-                WriteBmpAsPng(videoFeedWB, sfd.FileName);
+                WriteBmpAsPng(videoFeedWB, dialog.FileName);
                 WriteBmpAsPng(diffFeedWB, diffFileName);
             }
 
             catch (Exception exc)
             {
                 // Export failures are shown in a message box and are not stored in Error.
-                MessageBox.Show(UI.C_ExportErrorMsg(sfd.FileName, exc.Message), UI.C_ExportErrorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(UI.C_ExportErrorMsg(dialog.FileName, exc.Message), UI.C_ExportErrorCaption, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -33,65 +33,65 @@ namespace Lanlefen.Drivers
         /// <summary>
         /// Initializes a barcode and parses the data
         /// </summary>
-        public CantileverBarcodeV1(IEnumerable<byte> d)
+        public CantileverBarcodeV1(IEnumerable<byte> data)
         {
 
             // Materialize once, because GetString counts and skips the sequence again for every
             // field.
-            var _data = d.ToArray();
+            var bytes = data.ToArray();
 
             // Empty input is rejected here rather than reported as a missing Version field.
-            if (!_data.Any())
+            if (!bytes.Any())
                 throw new ArgumentException("Invalid data format");
 
             // Every field starts reading at Item2 of the previous result, so this seed starts the
             // first read at offset 0.
-            var pos = new Tuple<string, int>(null, 0);
+            var start = new Tuple<string, int>(null, 0);
 
             // parse all fields of the barcode sequentially
-            var version = GetString(_data, pos);
+            var version = GetString(bytes, start);
             CheckField(version, "Version");
             // The version is compared as text, so "01" or "1.0" is rejected.
             if (version.Item1 != "1")
                 throw new ArgumentException("Cannot parse data format of version " + version.Item1);
 
-            var manufacturer = GetString(_data, version);
+            var manufacturer = GetString(bytes, version);
             CheckField(manufacturer, "Manufacturer");
 
-            var serverPath = GetString(_data, manufacturer);
+            var serverPath = GetString(bytes, manufacturer);
             CheckField(serverPath, "ServerPath");
 
-            var cantileverId = GetString(_data, serverPath);
+            var cantileverId = GetString(bytes, serverPath);
             CheckField(cantileverId, "CantileverId");
 
-            var name = GetString(_data, cantileverId);
+            var name = GetString(bytes, cantileverId);
             CheckField(name, "Name");
 
-            var springConstant = GetString(_data, name);
+            var springConstant = GetString(bytes, name);
             CheckField(springConstant, "SpringConstant");
 
-            var length = GetString(_data, springConstant);
+            var length = GetString(bytes, springConstant);
             CheckField(length, "Length");
 
-            var width = GetString(_data, length);
+            var width = GetString(bytes, length);
             CheckField(width, "Width");
 
-            var resonanceAirFrequency = GetString(_data, width);
+            var resonanceAirFrequency = GetString(bytes, width);
             CheckField(resonanceAirFrequency, "Resonance Air Frequency");
 
-            var resonanceLiquidFrequency = GetString(_data, resonanceAirFrequency);
+            var resonanceLiquidFrequency = GetString(bytes, resonanceAirFrequency);
             CheckField(resonanceLiquidFrequency, "Resonance Liquid Frequency");
 
-            var qAir = GetString(_data, resonanceLiquidFrequency);
+            var qAir = GetString(bytes, resonanceLiquidFrequency);
             CheckField(qAir, "QAir");
 
-            var qLiquid = GetString(_data, qAir);
+            var qLiquid = GetString(bytes, qAir);
             CheckField(qLiquid, "QLiquid");
 
             // The stream must end with '<' right after QLiquid. For example, "…<5<" ends at Item2
             // == length, while any extra bytes make Item2 smaller.
-            if (qLiquid.Item2 != _data.Count())
-                throw new ArgumentException("Too long data stream " + qLiquid.Item2 + " " + _data.Count());
+            if (qLiquid.Item2 != bytes.Count())
+                throw new ArgumentException("Too long data stream " + qLiquid.Item2 + " " + bytes.Count());
 
             // assign the parsed fields
             CantileverName = name.Item1;
@@ -180,7 +180,7 @@ namespace Lanlefen.Drivers
         }
 
         /// <summary>
-        /// Parses the istup data and gets all characters until &lt; is reached
+        /// Parses the input data and gets all characters until &lt; is reached
         /// </summary>
         /// <param name="data">A data array containing the data on the barcode of the cantilever</param>
         /// <param name="previousBlock">Last characters parsed</param>

@@ -191,11 +191,11 @@ namespace Lanlefen.PressureItems
         private IList<double> CalculateWidths()
         {
             double[] widths = new double[pressures.Count];
-            double f = (plotSize.Width - 1) / totalDuration.ToMilliseconds();
+            double pxPerMs = (plotSize.Width - 1) / totalDuration.ToMilliseconds();
             double sum = 0;
             for (int i = 0; i < pressures.Count; ++i)
             {
-                var idealWidth = pressures[i].Duration.ToMilliseconds() * f;
+                var idealWidth = pressures[i].Duration.ToMilliseconds() * pxPerMs;
                 var width = Math.Floor(idealWidth);
                 if (width < MIN_PRESSURE_WIDTH_PX)
                 {
@@ -213,21 +213,21 @@ namespace Lanlefen.PressureItems
 
             if (sum <= 0.5) return widths;
             // Trimming is skipped when the minimum widths alone would exceed the plot.
-            if (pressures.Count*2 > plotSize.Width - 1) return widths;
+            if (pressures.Count * MIN_PRESSURE_WIDTH_PX > plotSize.Width - 1) return widths;
 
             // Trim one pixel per pass from every segment above the minimum until the excess is
             // gone. Example: 100 px over 10000 ms with 100 and 9900 ms gives 2 and 99, so one
             // pixel is over, and 99 becomes 98.
-            var fadeOut = true;
-            while (sum > 0.5 & fadeOut)
+            var trimmed = true;
+            while (sum > 0.5 && trimmed)
             {
-                fadeOut = false;
+                trimmed = false;
                 for (int i = 0; i < widths.Length; ++i)
                 {
                     if (widths[i] <= MIN_PRESSURE_WIDTH_PX) continue;
                     widths[i]--;
                     sum--;
-                    fadeOut = true;
+                    trimmed = true;
                 }
             }
 

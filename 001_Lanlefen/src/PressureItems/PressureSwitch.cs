@@ -38,11 +38,11 @@ namespace Lanlefen.PressureItems
 
         public void StartCountdown(Dispatcher dispatcher)
         {
-            var dueTime = UpdateDueTime();
+            var interval = UpdateDueTime();
             // No timer is started once the switch time has passed.
-            if (dueTime == TimeSpan.Zero) return;
+            if (interval == TimeSpan.Zero) return;
 
-            timer = new DispatcherTimer(dueTime, DispatcherPriority.Normal, Update, dispatcher);
+            timer = new DispatcherTimer(interval, DispatcherPriority.Normal, Update, dispatcher);
             timer.Start();
         }
 
@@ -61,14 +61,14 @@ namespace Lanlefen.PressureItems
 
         private void Update(object sender, EventArgs e)
         {
-            var dueTime = UpdateDueTime();
-            if (dueTime == TimeSpan.Zero)
+            var interval = UpdateDueTime();
+            if (interval == TimeSpan.Zero)
             {
                 StopCountdown();
             }
-            else if (timer.Interval != dueTime)
+            else if (timer.Interval != interval)
             {
-                timer.Interval = dueTime; // usually switches to poll-interval=1s
+                timer.Interval = interval; // usually switches to poll-interval=1s
             }
         }
 

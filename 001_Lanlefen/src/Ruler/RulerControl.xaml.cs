@@ -59,23 +59,23 @@ namespace Lanlefen.Ruler
                 if (newvm.Range != null) UpdateModel(newvm, new PropertyChangedEventArgs(nameof(newvm.Range)));
             }
         }
-        private void UpdateModel(IRangeVM pvm, PropertyChangedEventArgs args)
+        private void UpdateModel(IRangeVM rangeVM, PropertyChangedEventArgs args)
         {
             // The model is rebuilt only when Range changes; changing Unit or Orientation alone
             // does not rebuild it.
-            if(args.PropertyName == nameof(pvm.Range))
+            if(args.PropertyName == nameof(rangeVM.Range))
             {
                 Pressure.PressureUnits unit = default;
-                RulerOrientation orient = default;
+                RulerOrientation orientation = default;
 
                 // Range can change on a background thread during controller initialisation.
                 // Dependency properties are read on the UI thread.
                 this.Dispatcher.Invoke(() =>
                 {
                     unit = Unit;
-                    orient = Orientation;
+                    orientation = Orientation;
                 });
-                Model = new RulerViewModel(pvm.Range.Min.To(unit), pvm.Range.Max.To(unit), pvm.PressureMarginFactor, ActualHeight, orient);
+                Model = new RulerViewModel(rangeVM.Range.Min.To(unit), rangeVM.Range.Max.To(unit), rangeVM.PressureMarginFactor, ActualHeight, orientation);
             }
         }
 
