@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using log4net;
 
 
 namespace Lanlefen
@@ -34,7 +33,7 @@ namespace Lanlefen
         /// <summary>
         /// The storyboard fades opacity from 1 to 0 over one second before Disappeared is raised.
         /// </summary>
-        private void SbFadeBB_OnCompleted(object sender, EventArgs e)
+        private void FadeOut_Completed(object sender, EventArgs e)
         {
             Disappear();
         }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using log4net;
 
 
 namespace Lanlefen
@@ -123,24 +122,24 @@ namespace Lanlefen
             }
 
             int childrenCount = VisualTreeHelper.GetChildrenCount(parent);
-            T childDetected = null;
+            T found = null;
             // The loop stops as soon as any subtree yields a match.
-            for (int i = 0; i < childrenCount && childDetected == null; i++)
+            for (int i = 0; i < childrenCount && found == null; i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
-                T childDocked = child as T;
+                T match = child as T;
 
-                if (childDocked != null)
+                if (match != null)
                 {
-                    childDetected = childDocked;
+                    found = match;
                 }
                 else
                 {
-                    childDetected = FindFirstChild<T>(child);
+                    found = FindFirstChild<T>(child);
                 }
             }
 
-            return childDetected;
+            return found;
         }
     }
 }

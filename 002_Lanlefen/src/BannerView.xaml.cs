@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using log4net;
 
 
 namespace Lanlefen
@@ -41,8 +40,7 @@ namespace Lanlefen
         {
             // Only a left click on a non-null link that passes NetUtils.IsHttp opens anything;
             // other clicks do nothing.
-            if (TargetUri != null && e.ChangedButton == MouseButton.Left &&
-                TargetUri != null && NetUtils.IsHttp(TargetUri))
+            if (TargetUri != null && e.ChangedButton == MouseButton.Left && NetUtils.IsHttp(TargetUri))
             {
                 // The URL opens in the system's default handler.
                 Process.Start(TargetUri.ToString());

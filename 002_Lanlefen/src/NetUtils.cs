@@ -275,9 +275,8 @@ namespace Lanlefen
 				{
 					if (!cancellationToken.IsCancellationRequested)
 					{
-						var localData = data;
 						Logger.Debug($"Starting upload to {destination}");
-						webClient.UploadDataAsync(destination, localData);
+						webClient.UploadDataAsync(destination, data);
 						waitHandle.WaitOne();
 					}
 				}
@@ -432,12 +431,12 @@ namespace Lanlefen
 				using (var waitHandle = new AutoResetEvent(false))
 				{
 					Exception exception = null;
-					AsyncCallback responseCallback = delegate(IAsyncResult asynResult)
+					AsyncCallback responseCallback = delegate(IAsyncResult asyncResult)
 					                                 {
 						                                 try
 						                                 {
-							                                 var wr = (WebRequest) asynResult.AsyncState;
-							                                 webResponse = wr.EndGetResponse(asynResult);
+							                                 var request = (WebRequest) asyncResult.AsyncState;
+							                                 webResponse = request.EndGetResponse(asyncResult);
 						                                 }
 						                                 catch (Exception ex)
 						                                 {
@@ -476,7 +475,7 @@ namespace Lanlefen
 			/// </summary>
 			private static IList<string> ParseListResponse(WebResponse webResponse, CancellationToken cancellationToken)
 			{
-				IList<string> uris = new List<string>();
+				IList<string> names = new List<string>();
 
 				try
 				{
@@ -484,22 +483,22 @@ namespace Lanlefen
 					{
 						if (stream == null)
 						{
-							return uris;
+							return names;
 						}
 						using (var reader = new StreamReader(stream))
 						{
 							bool cancel = false;
-							Action OnCancelReadLine = () =>
+							Action onCancelReadLine = () =>
 							                          {
 								                          cancel = true;
-								                          NetUtils.Logger.Debug("Cancelling request.");
+								                          Logger.Debug("Cancelling request.");
 							                          };
-							using (cancellationToken.Register(OnCancelReadLine))
+							using (cancellationToken.Register(onCancelReadLine))
 							{
 								var path = reader.ReadLine();
 								while (path != null && !cancel)
 								{
-									uris.Add(path);
+									names.Add(path);
 									path = reader.ReadLine();
 								}
 							}
@@ -511,7 +510,7 @@ namespace Lanlefen
 					webResponse?.Close();
 				}
 
-				return uris;
+				return names;
 			}
 		}
 	}

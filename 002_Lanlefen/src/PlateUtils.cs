@@ -8,10 +8,10 @@ namespace Lanlefen
 		/// </summary>
 		public static string GetNameFromNumber(int n)
 		{
-			var rem = (n - 1) % 26;
-			var chr = (char)(65 + rem);
-			var res = (n - 1) / 26;
-			return (res > 0) ? GetNameFromNumber(res) + chr : chr + "";
+			var remainder = (n - 1) % 26;
+			var letter = (char)('A' + remainder);
+			var quotient = (n - 1) / 26;
+			return (quotient > 0) ? GetNameFromNumber(quotient) + letter : letter + "";
 		}
 	}
 }

@@ -1,9 +1,5 @@
-using System;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using log4net;
 
 
 namespace Lanlefen

@@ -43,18 +43,18 @@ namespace Lanlefen.Controls
         /// </summary>
         private void ScrollInfo_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            var d = sender as DependencyObject;
-            if (d == null)
+            var source = sender as DependencyObject;
+            if (source == null)
                 return;
 
-            var scrollInfo = d as IScrollInfo;
+            var scrollInfo = source as IScrollInfo;
             if (scrollInfo == null)
                 return;
 
             if (!scrollInfo.CanVerticallyScroll)
                 return;
 
-            if (!GetSingleLineScrolling(d))
+            if (!GetSingleLineScrolling(source))
                 return;
 
             // A positive Delta means the wheel moved away from the user, so the list scrolls up. A

@@ -26,7 +26,7 @@ namespace Lanlefen.Controls
         public static readonly DependencyProperty LockItemProperty =
             DependencyProperty.RegisterAttached("LockItem", typeof(bool), typeof(OrderableListBox), new PropertyMetadata(false, OnLockChanged));
 
-        private static readonly DependencyProperty InnerItemTemplatePropery =
+        private static readonly DependencyProperty InnerItemTemplateProperty =
             DependencyProperty.Register("InnerItemTemplate", typeof(DataTemplate), typeof(OrderableListBox), new PropertyMetadata());
         private static readonly DependencyProperty DragCursorTemplateProperty =
             DependencyProperty.RegisterAttached("DragCursorTemplate", typeof(DataTemplate), typeof(OrderableListBox), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
@@ -37,12 +37,12 @@ namespace Lanlefen.Controls
         private const int ITEM_ANIMATION_DURATION_MS = 100;
         private static DataTemplate overrideItemTemplate;
         private static DataTemplate draggableItemCursorTemplate;
-        private Cursor overrideCursorBkp;
+        private Cursor savedOverrideCursor;
         /// <summary>
         /// This guards currentIndex and targetIndex between the animation thread and the UI
         /// callbacks.
         /// </summary>
-        private readonly object INDEX_LOCK = new object();
+        private readonly object indexLock = new object();
         private int dragStartIndex;
         private int currentIndex;
         /// <summary>
@@ -54,8 +54,8 @@ namespace Lanlefen.Controls
         private Task scrollTask;
         private bool doScroll;
         private SurfaceDragCursor dragCursor;
-        private bool? allowDropBkp;
-        private SelectionMode? selectionModeBkp;
+        private bool? savedAllowDrop;
+        private SelectionMode? savedSelectionMode;
 
         static OrderableListBox()
         {
@@ -93,8 +93,8 @@ namespace Lanlefen.Controls
 
         private DataTemplate InnerItemTemplate
         {
-            get { return (DataTemplate)GetValue(InnerItemTemplatePropery); }
-            set { SetValue(InnerItemTemplatePropery, value); }
+            get { return (DataTemplate)GetValue(InnerItemTemplateProperty); }
+            set { SetValue(InnerItemTemplateProperty, value); }
         }
 
         private IList List
@@ -178,10 +178,10 @@ namespace Lanlefen.Controls
             // Select-all on a Single list switches it to Multiple. Once an item is deselected, the
             // saved mode is restored. While every item is still selected, Multiple stays.
             if (SelectionMode != SelectionMode.Multiple) { return; }
-            if (!selectionModeBkp.HasValue) { return; }
+            if (!savedSelectionMode.HasValue) { return; }
             if (SelectedItems.Count == Items.Count) { return; }
-            SelectionMode = selectionModeBkp.Value;
-            selectionModeBkp = null;
+            SelectionMode = savedSelectionMode.Value;
+            savedSelectionMode = null;
             SetSelectedItems(e.RemovedItems);
         }
 
@@ -256,7 +256,7 @@ namespace Lanlefen.Controls
 
             // The pointer is hidden while the cursor copy is dragged, and StopDragging restores
             // it.
-            overrideCursorBkp = Mouse.OverrideCursor;
+            savedOverrideCursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = Cursors.None;
 
             // When the animation loop cannot be queued, the drag is cancelled.
@@ -267,7 +267,7 @@ namespace Lanlefen.Controls
             }
 
             // The previous AllowDrop is saved so StopDragging can restore it.
-            allowDropBkp = AllowDrop;
+            savedAllowDrop = AllowDrop;
             AllowDrop = true;
             Keyboard.Focus(this);
         }
@@ -281,7 +281,7 @@ namespace Lanlefen.Controls
                 var removeIndex = 0;
                 // Both indices are read under the lock so they come from one state, not from
                 // either side of a removal.
-                lock (INDEX_LOCK)
+                lock (indexLock)
                 {
                     insertIndex = targetIndex;
                     removeIndex = currentIndex;
@@ -303,7 +303,7 @@ namespace Lanlefen.Controls
                             new Duration(TimeSpan.FromMilliseconds(ITEM_ANIMATION_DURATION_MS)));
                         animation.Completed += (s, e1) =>
                         {
-                            lock (INDEX_LOCK)
+                            lock (indexLock)
                             {
                                 // If the collapsing row became locked and the slot at insertIndex
                                 // still holds this item, the indices swap. The inserted copy is
@@ -374,11 +374,8 @@ namespace Lanlefen.Controls
             if (position.Y > item.ActualHeight / 2.0) { ++index; }
             if (UseAnimation)
             {
-                if (index <= currentIndex || index > currentIndex)
-                {
-                    if (targetIndex == index) { return; }
-                    targetIndex = index;
-                }
+                if (targetIndex == index) { return; }
+                targetIndex = index;
             }
             else
             {
@@ -460,12 +457,12 @@ namespace Lanlefen.Controls
 
         private void StopDragging()
         {
-            AllowDrop = allowDropBkp ?? false;
-            allowDropBkp = null;
+            AllowDrop = savedAllowDrop ?? false;
+            savedAllowDrop = null;
             // Clearing dragCursor also ends AnimationLoop.
             dragCursor = null;
-            Mouse.OverrideCursor = overrideCursorBkp;
-            overrideCursorBkp = null;
+            Mouse.OverrideCursor = savedOverrideCursor;
+            savedOverrideCursor = null;
             doScroll = false;
             // This brings the dropped item into view.
             ScrollIntoView(List[currentIndex]);
@@ -579,25 +576,24 @@ namespace Lanlefen.Controls
         private void SelectAll_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             // The binding sits on each row container, so the sender is a row and not the list.
-            var self = this;
             // Select-all is ignored during a drag.
-            if (self.dragCursor != null) { return; }
-            switch (self.SelectionMode)
+            if (dragCursor != null) { return; }
+            switch (SelectionMode)
             {
                 case SelectionMode.Multiple:
                 case SelectionMode.Extended:
-                    self.SetSelectedItems(self.List);
+                    SetSelectedItems(List);
                     break;
                 case SelectionMode.Single:
-                    self.selectionModeBkp = self.SelectionMode;
-                    self.SelectionMode = SelectionMode.Multiple;
-                    self.SetSelectedItems(self.List);
+                    savedSelectionMode = SelectionMode;
+                    SelectionMode = SelectionMode.Multiple;
+                    SetSelectedItems(List);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("SelectionMode");
             }
             e.Handled = true;
-            Keyboard.Focus(self);
+            Keyboard.Focus(this);
         }
 
         private void Delete_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -611,10 +607,10 @@ namespace Lanlefen.Controls
             foreach (var item in self.SelectedItems) { items.Add(item); }
             foreach (var item in items)
             {
-                var cont = self.ItemContainerGenerator.ContainerFromItem(item);
+                var container = self.ItemContainerGenerator.ContainerFromItem(item);
                 // Items without a container are skipped, and locked items are kept.
-                if (cont == null) { continue; }
-                if (!GetLockItem(cont))
+                if (container == null) { continue; }
+                if (!GetLockItem(container))
                 {
                     self.List.Remove(item);
                 }

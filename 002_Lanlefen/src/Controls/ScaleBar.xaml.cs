@@ -1,10 +1,8 @@
 using System;
-using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using Lanlefen;
 
 namespace Lanlefen.Controls
 {

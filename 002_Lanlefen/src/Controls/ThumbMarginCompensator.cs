@@ -14,8 +14,8 @@ namespace Lanlefen.Controls
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if(!(value is Thickness)) { return DependencyProperty.UnsetValue; }
-            var t = (Thickness)value;
-            return new Thickness(5 - t.Left, 4 - t.Top, 4, 4 - t.Bottom);
+            var padding = (Thickness)value;
+            return new Thickness(5 - padding.Left, 4 - padding.Top, 4, 4 - padding.Bottom);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

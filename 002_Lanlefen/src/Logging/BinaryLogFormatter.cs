@@ -22,7 +22,7 @@ namespace Lanlefen.Logging
                 throw new ArgumentNullException("parameters");
             }
 
-            string timestamp = DateTime.Now.ToString(BinaryLogFormatter.DATE_TIME_FORMAT);
+            string timestamp = DateTime.Now.ToString(DATE_TIME_FORMAT);
             parameters = Regex.Replace(parameters, @"\s+", " ").Trim();
             parameters = parameters.Replace(CSV_SEPARATOR, " ");
 
@@ -50,25 +50,25 @@ namespace Lanlefen.Logging
 
             // The timestamp is fixed-width, so its length is taken from the format string; the
             // message code follows after one space.
-            string timestamp = message.Substring(0, BinaryLogFormatter.DATE_TIME_FORMAT.Length);
+            string timestamp = message.Substring(0, DATE_TIME_FORMAT.Length);
             string parameters = String.Empty;
-            int rawMessage;
+            int code;
             // A second space marks the start of parameters; without it the rest is the numeric
             // code alone. A non-numeric code makes Convert throw.
             int nextSeparator = message.IndexOf(' ', timestamp.Length + 1);
 
             if (nextSeparator > 0)
             {
-                int numMessages = nextSeparator - (timestamp.Length + 1);
-                rawMessage = Convert.ToInt32(message.Substring(timestamp.Length + 1, numMessages));
-                parameters = message.Substring(timestamp.Length + numMessages + 2);
+                int codeLength = nextSeparator - (timestamp.Length + 1);
+                code = Convert.ToInt32(message.Substring(timestamp.Length + 1, codeLength));
+                parameters = message.Substring(timestamp.Length + codeLength + 2);
             }
             else
             {
-                rawMessage = Convert.ToInt32(message.Substring(timestamp.Length + 1));
+                code = Convert.ToInt32(message.Substring(timestamp.Length + 1));
             }
 
-            return timestamp + BinaryLogFormatter.CSV_SEPARATOR + ((SystemLogMessage)rawMessage) + BinaryLogFormatter.CSV_SEPARATOR + parameters;
+            return timestamp + CSV_SEPARATOR + ((SystemLogMessage)code) + CSV_SEPARATOR + parameters;
         }
     }
 }

@@ -73,12 +73,12 @@ namespace Lanlefen.Plate
 
         private bool DoesPatternCollide(Pattern pattern)
         {
-            for (int p1Index = 0; p1Index < patterns.Count && IsRunning; p1Index++)
+            for (int index = 0; index < patterns.Count && IsRunning; index++)
             {
-                var p1 = patterns[p1Index];
+                var accepted = patterns[index];
                 // The cheap test on the whole pattern bounding boxes runs first, so the
                 // per-repetition test only runs when those boxes meet.
-                if (DoPatternsOverlap(pattern, p1) && DoShapesOverlap(pattern, p1))
+                if (DoPatternsOverlap(pattern, accepted) && DoShapesOverlap(pattern, accepted))
                 {
                     return true;
                 }
@@ -169,7 +169,7 @@ namespace Lanlefen.Plate
 
             if (inX && inY)
             {
-                //Ellipsenmittelpunkt schon im Rechteck
+                //centre of the ellipse already inside the rectangle
                 return true;
             }
             else
@@ -177,19 +177,19 @@ namespace Lanlefen.Plate
                 // Only the distance along the other axis counts here.
                 if (inX && Abs(posEllipse.Y - posRect.Y) <= ellipse.Radius + (rect.Size.Y / 2.0))
                 {
-                    //Schnitt mit waagerechten Kanten
+                    //crosses a horizontal edge
                     return true;
                 }
                 if (inY && Abs(posEllipse.X - posRect.X) <= ellipse.Radius + (rect.Size.X / 2.0))
                 {
-                    //Schnitt mit senkrechten Kanten
+                    //crosses a vertical edge
                     return true;
                 }
                 // Covers ellipse centres that lie diagonally off the rectangle, beyond both its X
                 // and Y ranges.
                 foreach (var corner in rect.GetCorners(posRect))
                 {
-                    //Schnitt mit Ecken
+                    //covers a corner
                     if (CalculateDistance(corner, posEllipse) <= ellipse.Radius)
                     {
                         return true;

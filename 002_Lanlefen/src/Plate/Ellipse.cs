@@ -1,7 +1,6 @@
 namespace Lanlefen.Plate
 {
     using System;
-    using Lanlefen.Utils;
 
     public class Ellipse : Shape
     {

@@ -6,10 +6,10 @@
     /// </summary>
     public abstract class PlateBase : IPlate
     {
-        private Length th = Length.FromMillimeter(30);
-        private Length ph = Length.FromMillimeter(20);
-        private Length pch = Length.FromMillimeter(21);
-        private Length bt = Length.FromMillimeter(5);
+        private Length travelHeight = Length.FromMillimeter(30);
+        private Length plateHeight = Length.FromMillimeter(20);
+        private Length contentOffset = Length.FromMillimeter(21);
+        private Length contentHeight = Length.FromMillimeter(5);
 
         public abstract PlateType Type { get; }
         public abstract IPlate Clone();
@@ -24,11 +24,11 @@
         {
             get
             {
-                return th;
+                return travelHeight;
             }
             set
             {
-                th = value;
+                travelHeight = value;
             }
         }
 
@@ -36,11 +36,11 @@
         {
             get
             {
-                return ph;
+                return plateHeight;
             }
             set
             {
-                ph = value;
+                plateHeight = value;
             }
         }
 
@@ -48,11 +48,11 @@
         {
             get
             {
-                return pch;
+                return contentOffset;
             }
             set
             {
-                pch = value;
+                contentOffset = value;
             }
         }
 
@@ -96,7 +96,7 @@
 
         public virtual Length GetHeightFromPos(PlatePos2D point)
         {
-            return bt;
+            return contentHeight;
         }
 
         protected PlateBase()

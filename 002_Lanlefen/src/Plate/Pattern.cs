@@ -297,15 +297,15 @@ namespace Lanlefen.Plate
         /// <returns><c>true</c> if point becomes a part of the probe array; <c>false</c> otherwise.</returns>
         public bool IsPointInShape(PlatePos2D point, int xRep, int yRep)
         {
-            var thisAsShape = Repeatable as Shape;
+            var shape = Repeatable as Shape;
 
-            if (thisAsShape == null)
+            if (shape == null)
             {
                 return false;
             }
 
             var pos = Shape.GetOrigin(this, xRep, yRep);
-            return thisAsShape.IsPointInShape(point - pos);
+            return shape.IsPointInShape(point - pos);
         }
 
         /// <summary>
@@ -315,8 +315,7 @@ namespace Lanlefen.Plate
         /// <returns><c>true</c> if point is within any of the shapes; <c>false</c> otherwise.</returns>
         public bool IsPointInAnyShape(PlatePos2D point)
         {
-            int foo, bar;
-            return GetShape(point, out foo, out bar);
+            return GetShape(point, out _, out _);
         }
 
         /// <summary>
@@ -328,8 +327,7 @@ namespace Lanlefen.Plate
         /// <returns><c>true</c> if point is within any of the shapes; <c>false</c> otherwise.</returns>
         public bool GetShape(PlatePos2D point, out int xRep, out int yRep)
         {
-            PlatePos2D _origin;
-            return GetShapeOrigin(point, out xRep, out yRep, out _origin);
+            return GetShapeOrigin(point, out xRep, out yRep, out _);
         }
 
         /// <summary>
@@ -341,10 +339,9 @@ namespace Lanlefen.Plate
         /// <returns><c>true</c> if point is within any of the shapes; <c>false</c> otherwise.</returns>
         public bool SnapToPointInShape(PlatePos2D point, out PlatePos2D correctedPoint)
         {
-            int x, y;
             PlatePos2D origin;
-            bool retVal = GetShapeOrigin(point, out x, out y, out origin);
-            if (retVal)
+            bool found = GetShapeOrigin(point, out _, out _, out origin);
+            if (found)
             {
                 correctedPoint = origin;
             }
@@ -352,7 +349,7 @@ namespace Lanlefen.Plate
             {
                 correctedPoint = point;
             }
-            return retVal;
+            return found;
         }
 
         /// <summary>
@@ -462,9 +459,9 @@ namespace Lanlefen.Plate
         /// <returns><c>true</c> if point is within any of the shapes; <c>false</c> otherwise.</returns>
         private bool GetShapeOrigin(PlatePos2D point, out int xRep, out int yRep, out PlatePos2D origin)
         {
-            var thisAsShape = Repeatable as Shape;
+            var shape = Repeatable as Shape;
 
-            if (thisAsShape == null)
+            if (shape == null)
             {
                 xRep = 0;
                 yRep = 0;
@@ -499,7 +496,7 @@ namespace Lanlefen.Plate
             origin = Shape.GetOrigin(this, xRep, yRep);
             // Being inside the cell is not enough; the point must also lie within the actual shape
             // at that cell.
-            return thisAsShape.IsPointInShape(point - origin);
+            return shape.IsPointInShape(point - origin);
         }
 
         /// <summary>
@@ -514,18 +511,17 @@ namespace Lanlefen.Plate
             xRep = -1;
             yRep = -1;
 
-            var thisAsShape = Repeatable as Shape;
+            var shape = Repeatable as Shape;
 
-            if (thisAsShape == null || thisAsShape.Points == null)
+            if (shape == null || shape.Points == null)
             {
                 return false;
             }
 
-            int foundX, foundY;
             PlatePos2D origin;
-            if (GetShapeOrigin(platePos, out foundX, out foundY, out origin))
+            if (GetShapeOrigin(platePos, out _, out _, out origin))
             {
-                thisAsShape.Points.FindNearestPointInShape(platePos, origin, out xRep, out yRep);
+                shape.Points.FindNearestPointInShape(platePos, origin, out xRep, out yRep);
                 return true;
             }
 

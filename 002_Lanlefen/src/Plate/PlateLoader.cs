@@ -88,11 +88,11 @@ namespace Lanlefen.Plate
             var directory = new DirectoryInfo(path);
             foreach (var file in directory.GetFiles(PlateFilePattern))
             {
-                var p = LoadFromFile(file.FullName);
-                if (p != null)
+                var plate = LoadFromFile(file.FullName);
+                if (plate != null)
                 {
-                    result.Add(p);
-                    p.Name += String.Format(" ({0})", file.Name);
+                    result.Add(plate);
+                    plate.Name += String.Format(" ({0})", file.Name);
                 }
             }
             return result;
@@ -135,15 +135,15 @@ namespace Lanlefen.Plate
             }
 
             var result = new List<IPlate>();
-            var a = Assembly.GetAssembly(typeof(PlateLoader));
-            foreach (var defaultPlateResourceName in a.GetManifestResourceNames().Where(
+            var assembly = Assembly.GetAssembly(typeof(PlateLoader));
+            foreach (var resourceName in assembly.GetManifestResourceNames().Where(
                 r => r.StartsWith(resourceNamePrefix)))
             {
-                UserPlate p;
-                using (var stream = a.GetManifestResourceStream(defaultPlateResourceName))
-                    p = UserPlate.Deserialize(XDocument.Load(stream));
-                p.Type = type;
-                result.Add(p);
+                UserPlate plate;
+                using (var stream = assembly.GetManifestResourceStream(resourceName))
+                    plate = UserPlate.Deserialize(XDocument.Load(stream));
+                plate.Type = type;
+                result.Add(plate);
             }
             return result;
         }

@@ -63,14 +63,14 @@ namespace Lanlefen.Plate
                     // centre Y 20 and shape height 10, the top is 85.3 - 25 = 60.3.
                     var renderingPosition = new PlatePos2D(origin.X - shape.Size.X / 2.0, PlateSize.Y - (origin.Y + shape.Size.Y / 2.0));
                     // Any shape other than a Rectangle is drawn as an ellipse.
-                    System.Windows.Shapes.Shape draw = element.Repeatable is Rectangle ? (System.Windows.Shapes.Shape)new System.Windows.Shapes.Rectangle() : new System.Windows.Shapes.Ellipse();
-                    draw.Width = shape.Size.X.ToMillimeter();
-                    draw.Height = shape.Size.Y.ToMillimeter();
-                    Canvas.SetLeft(draw, renderingPosition.X.ToMillimeter());
-                    Canvas.SetTop(draw, renderingPosition.Y.ToMillimeter());
+                    System.Windows.Shapes.Shape drawnShape = element.Repeatable is Rectangle ? (System.Windows.Shapes.Shape)new System.Windows.Shapes.Rectangle() : new System.Windows.Shapes.Ellipse();
+                    drawnShape.Width = shape.Size.X.ToMillimeter();
+                    drawnShape.Height = shape.Size.Y.ToMillimeter();
+                    Canvas.SetLeft(drawnShape, renderingPosition.X.ToMillimeter());
+                    Canvas.SetTop(drawnShape, renderingPosition.Y.ToMillimeter());
                     // Lets UI handlers find the pattern behind a drawn shape.
-                    draw.DataContext = element;
-                    Canvas.Children.Add(draw);
+                    drawnShape.DataContext = element;
+                    Canvas.Children.Add(drawnShape);
                 }
             }
         }

@@ -100,11 +100,11 @@ namespace Lanlefen.Plate
                 return;
             }
 
-            Shape _tempParent = null;
+            Shape parent = null;
             // A pattern nested in a shape is checked against that shape's lower-left corner (minus
             // half its size). A top-level pattern must have a positive origin.
-            PlatePos2D parentOffset = ParentsForPattern.TryGetValue(element, out _tempParent)
-                ? new PlatePos2D(_tempParent.Size.X / -2.0, _tempParent.Size.Y / -2.0)
+            PlatePos2D parentOffset = ParentsForPattern.TryGetValue(element, out parent)
+                ? new PlatePos2D(parent.Size.X / -2.0, parent.Size.Y / -2.0)
                 : new PlatePos2D(Length.Zero, Length.Zero);
 
             // All bounds are strict, so a pattern touching the plate edge or the parent corner
@@ -144,14 +144,14 @@ namespace Lanlefen.Plate
         /// <summary>
         /// Determines whether [shapes overlap] [the specified pattern].
         /// </summary>
-        /// <param name="p">The <see cref="Pattern"/>.</param>
+        /// <param name="pattern">The <see cref="Pattern"/>.</param>
         /// <returns><c>true</c> if the proper space between the shapes is not set; otherwise <c>false</c>.</returns>
-        private bool DoShapesOverlap(Pattern p)
+        private bool DoShapesOverlap(Pattern pattern)
         {
             // A single repetition never overlaps itself on that axis; otherwise the spacing must
             // exceed the repeatable's size, so spacing equal to the size counts as overlap.
-            var overlapInX = p.XRepetition != 1 && p.XSpacing <= p.Repeatable.Size.X;
-            var overlapInY = p.YRepetition != 1 && p.YSpacing <= p.Repeatable.Size.Y;
+            var overlapInX = pattern.XRepetition != 1 && pattern.XSpacing <= pattern.Repeatable.Size.X;
+            var overlapInY = pattern.YRepetition != 1 && pattern.YSpacing <= pattern.Repeatable.Size.Y;
 
             return overlapInX || overlapInY;
         }
@@ -159,26 +159,26 @@ namespace Lanlefen.Plate
         /// <summary>
         /// Determines whether [the points fit into shape] [the specified shape].
         /// </summary>
-        /// <param name="s">The <see cref="Shape"/>.</param>
+        /// <param name="shape">The <see cref="Shape"/>.</param>
         /// <returns><c>true</c>if the points fit into the shape; otherwise, <c>false</c>.</returns>
-        private bool DoPointsFitIntoShape(Shape s)
+        private bool DoPointsFitIntoShape(Shape shape)
         {
             // A shape with no nested points trivially passes.
-            if (s.Points == null)
+            if (shape.Points == null)
             {
                 return true;
             }
 
-            var topLeft = new PlatePos2D(s.Points.Position.X, s.Points.Position.Y);
-            var topRight = new PlatePos2D(s.Points.Position.X, s.Points.Position.Y + s.Points.BoundingBoxSize.Y);
-            var bottomLeft = new PlatePos2D(s.Points.Position.X + s.Points.BoundingBoxSize.X, s.Points.Position.Y);
-            var bottomRight = new PlatePos2D(s.Points.Position.X + s.Points.BoundingBoxSize.X,
-                s.Points.Position.Y + s.Points.BoundingBoxSize.Y);
+            var topLeft = new PlatePos2D(shape.Points.Position.X, shape.Points.Position.Y);
+            var topRight = new PlatePos2D(shape.Points.Position.X, shape.Points.Position.Y + shape.Points.BoundingBoxSize.Y);
+            var bottomLeft = new PlatePos2D(shape.Points.Position.X + shape.Points.BoundingBoxSize.X, shape.Points.Position.Y);
+            var bottomRight = new PlatePos2D(shape.Points.Position.X + shape.Points.BoundingBoxSize.X,
+                shape.Points.Position.Y + shape.Points.BoundingBoxSize.Y);
 
             // Only the four corners of the points' bounding box are tested, so a non-convex shape
             // could pass while interior points fall outside it.
-            return s.IsPointInShape(topLeft) && s.IsPointInShape(topRight) && s.IsPointInShape(bottomLeft) &&
-                   s.IsPointInShape(bottomRight);
+            return shape.IsPointInShape(topLeft) && shape.IsPointInShape(topRight) && shape.IsPointInShape(bottomLeft) &&
+                   shape.IsPointInShape(bottomRight);
         }
     }
 }

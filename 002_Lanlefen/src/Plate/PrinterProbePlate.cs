@@ -91,9 +91,9 @@ namespace Lanlefen.Plate
         /// <inheritdoc/>
         public override IPlate Clone()
         {
-            var cp = new PrinterProbePlate();
-            cp.MergeFrom(this);
-            return cp;
+            var clone = new PrinterProbePlate();
+            clone.MergeFrom(this);
+            return clone;
         }
 
         /// <inheritdoc/>
@@ -124,11 +124,11 @@ namespace Lanlefen.Plate
 
         /// <inheritdoc/>
         /// <exception cref="System.ArgumentException">Position is out of this Plate bounds.</exception>
-        public override Length GetHeightFromPos(PlatePos2D bbOfset)
+        public override Length GetHeightFromPos(PlatePos2D bbOffset)
         {
             // If pos lies in no well, well is null and the dictionary indexer throws; that is the
             // documented ArgumentException path for out-of-plate positions.
-            Well well = GetWellFromPos(bbOfset);            
+            Well well = GetWellFromPos(bbOffset);            
             return Length.FromMillimeter(bottomHeights[well]);
         }
 
@@ -184,9 +184,9 @@ namespace Lanlefen.Plate
                 {
                     // The test uses the enlarged shape of the same type, so a click near a 1 x 1
                     // mm dry pad still snaps to its centre.
-                    Shape sh = well.Shape.GetShapeOfSameType(new Size2D(newXSize, newYSize));
+                    Shape enlarged = well.Shape.GetShapeOfSameType(new Size2D(newXSize, newYSize));
                     PlatePos2D relPos = pos - well.WashPosition;
-                    if (sh.IsPointInShape(relPos))
+                    if (enlarged.IsPointInShape(relPos))
                     {
                         correctedPos = new PlatePos2D(newPosX, newPosY);
                         return true;
@@ -251,20 +251,19 @@ namespace Lanlefen.Plate
             // lookups must use these same Well objects, which Wells always returns.
             wellHeights.Add(referenceSlide, heightOfReferenceSlideDuringWashing);
 
-            // ----------------- CAPP HOLDER -----------------
+            // ----------------- CAP HOLDER -----------------
             Length capHolderWidth = Length.FromMillimeter(8.5) - heightConstraint;
             // 17.7 - 14.14 = 3.56 mm of usable probe-centre travel in Y.
-            Length capHolderHeight2 = Length.FromMillimeter(17.7)  - probeDiameter ;
+            Length capHolderHeight = Length.FromMillimeter(17.7)  - probeDiameter ;
             var capHolderLocation = new System.Windows.Point(63.35, 44.96);
             var capHolderLocationRectifyingZero = new System.Windows.Point(capHolderLocation.X - (capHolderWidth / 2).ToMillimeter(),
-                DIM_Y.ToMillimeter() - capHolderLocation.Y - DirectFloorConstraint - (capHolderHeight2 / 2).ToMillimeter
-                    ());
+                DIM_Y.ToMillimeter() - capHolderLocation.Y - DirectFloorConstraint - (capHolderHeight / 2).ToMillimeter());
             
-            var capHolder = new Well(new Rectangle(new Size2D(capHolderWidth, capHolderHeight2)),
+            var capHolder = new Well(new Rectangle(new Size2D(capHolderWidth, capHolderHeight)),
                 "centering hole", capHolderLocationRectifyingZero, PlatePos2D.FromMM(capHolderLocation), false);
 
-            double heightOfCapHolderHolderDuringWashing = 14;            
-            wellHeights.Add(capHolder, heightOfCapHolderHolderDuringWashing);
+            double heightOfCapHolderDuringWashing = 14;            
+            wellHeights.Add(capHolder, heightOfCapHolderDuringWashing);
 
 
 

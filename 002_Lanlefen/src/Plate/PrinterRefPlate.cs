@@ -5,7 +5,7 @@ namespace Lanlefen.Plate
     public class PrinterRefPlate : UserPlate
     {
         /// <summary>
-        /// Mini-Druckreferenzprobenträger
+        /// Mini holder for printed reference samples
         /// </summary>
         public PrinterRefPlate() : base("Reference Grid Holder", "v5 with calibration hole", Length.FromMillimeter(37.0))
         {

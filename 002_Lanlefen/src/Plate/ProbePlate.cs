@@ -198,11 +198,11 @@ namespace Lanlefen.Plate
             /// </summary>
             public bool IsMergedFrom(IWashWell other)
             {
-                var ww = other as WashWell;
-                if (ww == null)
+                var washWell = other as WashWell;
+                if (washWell == null)
                     return false;
                 
-                return ww.UIName == UIName;
+                return washWell.UIName == UIName;
             }
         }
     }

@@ -3,9 +3,9 @@ using System.Windows;
 namespace Lanlefen.Plate
 {
     /// <summary>
-    /// Eine verlängerte Version von ProbePlate, zur Verwendung in Modellen im Lab. 
-    /// Hinweis: Sollte sich die Basisklasse ändern, müssen die Änderungen von Hand in diese Klasse übernommen werden
-    /// (Wegen des Installationsverfahrens existiert erst relativ spät eine solche Plate).
+    /// A raised version of ProbePlate, for use in models in the lab.
+    /// Note: should the base class change, the changes must be carried over into this class by hand
+    /// (because of the installation procedure, such a plate only exists relatively late).
     /// <see cref="ProbePlate"/>
     /// </summary>
     public class ProbePlateHigh : ProbePlate

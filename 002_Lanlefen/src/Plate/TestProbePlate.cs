@@ -16,7 +16,7 @@ namespace Lanlefen.Plate
             Name = "TestProbePlate";
             Description = "Holder for three probes";
 
-            //// Tag 6 als erstes 
+            // tag 6 comes first
             PlatePos2D p6 = PlatePos2D.FromMM(16.24, 20.02);
             // The plate Y values are 20.02, 41.85 and 63.68 mm.
             PlatePos2D p7 = new PlatePos2D(p6.X, p6.Y + Length.FromMillimeter(21.83));

@@ -1,6 +1,5 @@
 namespace Lanlefen.Plate
 {
-    using Lanlefen.Logging;
     using System;
     using System.Collections.Generic;
     using System.Globalization;
@@ -181,19 +180,19 @@ namespace Lanlefen.Plate
             {
                 System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
-                var platePosInterfaceElement = doc.CreateElement("UserPlate");
-                platePosInterfaceElement.SetAttribute("Name", this.Name.Trim());
-                platePosInterfaceElement.SetAttribute("Size.X", this.Size.X.ToString());
-                platePosInterfaceElement.SetAttribute("Size.Y", this.Size.Y.ToString());
-                platePosInterfaceElement.SetAttribute("Size.Z", this.Size.Z.ToString());
-                platePosInterfaceElement.SetAttribute("Description", this.Description);
+                var plateElement = doc.CreateElement("UserPlate");
+                plateElement.SetAttribute("Name", this.Name.Trim());
+                plateElement.SetAttribute("Size.X", this.Size.X.ToString());
+                plateElement.SetAttribute("Size.Y", this.Size.Y.ToString());
+                plateElement.SetAttribute("Size.Z", this.Size.Z.ToString());
+                plateElement.SetAttribute("Description", this.Description);
 
                 foreach (var layer in this.Layers)
                 {
-                    layer.Serialize(doc, platePosInterfaceElement);
+                    layer.Serialize(doc, plateElement);
                 }
 
-                doc.AppendChild(platePosInterfaceElement);
+                doc.AppendChild(plateElement);
             }
             finally
             {
@@ -434,10 +433,10 @@ namespace Lanlefen.Plate
         {
             xRep = 0;
             yRep = 0;
-            Pattern blocking = this.GetPatternWithShapeUnderPos(bbOffset);
-            if (blocking != null && blocking.GetShape(bbOffset, out xRep, out yRep))
+            Pattern pattern = this.GetPatternWithShapeUnderPos(bbOffset);
+            if (pattern != null && pattern.GetShape(bbOffset, out xRep, out yRep))
             {
-                return blocking;
+                return pattern;
             }
 
             return null;

@@ -79,15 +79,15 @@ namespace Lanlefen.Plate
         public bool IsMergedFrom(IWashWell other)
         {
             // Wells of other IWashWell types never count as merged.
-            var o = other as UserPlateWashWell;
-            if(o == null)
+            var well = other as UserPlateWashWell;
+            if(well == null)
             {
                 return false;
             }
 
             // Identity is the plate name plus the UI name; shape and position are not compared.
             // Two wells with an empty UIName on the same plate therefore match each other.
-            return o.UserPlateName == UserPlateName && o.UIName == UIName;
+            return well.UserPlateName == UserPlateName && well.UIName == UIName;
         }
     }
 }

@@ -132,9 +132,9 @@ namespace Lanlefen.Plate
             node.SetAttribute("Name", Name.Trim());
             node.SetAttribute("ZLevel", ZLevel.ToString());
 
-            foreach (Pattern p in Patterns)
+            foreach (Pattern pattern in Patterns)
             {
-                p.Serialize(doc, node);
+                pattern.Serialize(doc, node);
             }
 
             parentNode.AppendChild(node);

@@ -83,25 +83,25 @@ namespace Lanlefen.Utils
 		/// Walks up the visual tree and takes the nearest set value of each part independently. The
 		/// search stops once both parts are non-empty.
 		/// </summary>
-		private static void FindHelpUrlParts(DependencyObject sender, out string baseUrl, out string topic)
+		private static void FindHelpUrlParts(DependencyObject element, out string baseUrl, out string topic)
 		{
 			baseUrl = null;
 			topic = null;
-			while (sender != null && (string.IsNullOrEmpty(topic) || string.IsNullOrEmpty(baseUrl)))
+			while (element != null && (string.IsNullOrEmpty(topic) || string.IsNullOrEmpty(baseUrl)))
 			{
 				// An empty string found lower down stays fixed and is not replaced by an
 				// ancestor's value, yet the loop keeps climbing.
 				if (topic == null)
 				{
-					topic = GetHelpTopic(sender);
+					topic = GetHelpTopic(element);
 				}
 
 				if (baseUrl == null)
 				{
-					baseUrl = GetHelpBaseUrl(sender);
+					baseUrl = GetHelpBaseUrl(element);
 				}
 
-				sender = VisualTreeHelper.GetParent(sender);
+				element = VisualTreeHelper.GetParent(element);
 			}
 		}
 	}
