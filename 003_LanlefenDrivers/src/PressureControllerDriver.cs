@@ -158,14 +158,14 @@ namespace Lanlefen.Drivers
         private bool disposed;
         private bool pollPressure;
         /// <summary>
-        /// Gets set to true before sending shutdown-command, hence backgound tasks stop although polling tryout does not fail
+        /// Gets set to true before sending shutdown-command, hence background tasks stop although polling tryout does not fail
         /// </summary>
         private bool shuttingDown;
 
         private Protocol protocol;
         private Pressure targetPressure;
         private readonly ILog logger;
-        private Action<Exception> asynchErrorReporter;
+        private Action<Exception> asyncErrorReporter;
         private readonly object pressureCommLock;
 
         private StreamDataAcquisitionFS pressureHistoryRaw;
@@ -219,7 +219,7 @@ namespace Lanlefen.Drivers
         /// The application mode is initialized during this step
         /// </summary>
         /// <exception cref="DriverException">When device has not been connected before or device was not in bootloader state.</exception>
-        public virtual void Startup(Action<Exception> asynchErrorReporter)
+        public virtual void Startup(Action<Exception> asyncErrorReporter)
         {
             // Connect must have run first, since it is what sets the firmware status.
             if (firmwareStatus == null)
@@ -232,10 +232,10 @@ namespace Lanlefen.Drivers
                 case FirmwareStatus.BootloaderRunning:
                     Boot();
                     InitApplicationMode();
-                    StartPollingPressure(asynchErrorReporter);
+                    StartPollingPressure(asyncErrorReporter);
                     break;
                 case FirmwareStatus.ApplicationRunning:
-                    StartPollingPressure(asynchErrorReporter);
+                    StartPollingPressure(asyncErrorReporter);
                     break;
                 default:
                     throw new InitializationException("Device was in unexpected firmware state: " + firmwareStatus.Value, EXCEPTION_DRIVER_NAME);
@@ -358,12 +358,12 @@ namespace Lanlefen.Drivers
 
         public int GetCalibration(string mode, int index)
         {
-            byte[] data_index = BitConverter.GetBytes(index);
-            byte[] data_mode = Encoding.ASCII.GetBytes(mode);
+            byte[] indexBytes = BitConverter.GetBytes(index);
+            byte[] modeBytes = Encoding.ASCII.GetBytes(mode);
 
             // Payload is the 4-byte index followed directly by the ASCII mode bytes, with no
             // length or terminator. The first 4 reply bytes are read as an Int32.
-            byte[] data = data_index.Concat(data_mode).ToArray();
+            byte[] data = indexBytes.Concat(modeBytes).ToArray();
 
             byte[] result = SendReceive(Commands.Compute, data);
             return BitConverter.ToInt32(result, 0);
@@ -400,7 +400,7 @@ namespace Lanlefen.Drivers
             iVacuum = BitConverter.ToSingle(data, 12);
         }
 
-        /// <returns>Wether the enabling of the flow sensor was successful</returns>
+        /// <returns>Whether the enabling of the flow sensor was successful</returns>
         public bool EnableFlowSensor()
         {
             // If enabling fails, the sensor is disabled and enabled once more. False is returned
@@ -453,7 +453,7 @@ namespace Lanlefen.Drivers
                 throw new DriverException("Unexpected length of serial number", EXCEPTION_DRIVER_NAME);
             }
             
-            return Guid.ParseExact(System.Text.Encoding.ASCII.GetString(data), FIRMWARE_GUID_FORMAT);
+            return Guid.ParseExact(Encoding.ASCII.GetString(data), FIRMWARE_GUID_FORMAT);
         }
 
         public void ReadRevisionNumbers(out ushort hardwareRevision, out ushort firmwareRevision)
@@ -475,7 +475,7 @@ namespace Lanlefen.Drivers
             protocol.Open();
         }
 
-        internal PressureControllerDriver.FirmwareStatus GetFirmwareStatus()
+        internal FirmwareStatus GetFirmwareStatus()
         {
             var result = SendReceive(Commands.GetStatus);
             return GetFirmwareStatus(result);
@@ -506,11 +506,11 @@ namespace Lanlefen.Drivers
             InitializeBounds();
         }
 
-        private void StartPollingPressure(Action<Exception> asynchErrorReporter)
+        private void StartPollingPressure(Action<Exception> asyncErrorReporter)
         {
             // Cleared again so that a restart after Shutdown reports poll failures.
             shuttingDown = false;
-            this.asynchErrorReporter = asynchErrorReporter;
+            this.asyncErrorReporter = asyncErrorReporter;
             pollPressure = true;
 
             // 1000 / 96 ≈ 10.42 samples per second, used for both the raw and the smoothed
@@ -672,9 +672,9 @@ namespace Lanlefen.Drivers
                 logger.Warn("Could not update the pressure history", e);
                 // Any other failure ends polling for good: it is logged and reported once, and the
                 // loop is not restarted.
-                if (asynchErrorReporter != null)
+                if (asyncErrorReporter != null)
                 {
-                    asynchErrorReporter(e);
+                    asyncErrorReporter(e);
                 }
             }
 

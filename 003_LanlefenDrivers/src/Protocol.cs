@@ -54,13 +54,13 @@ namespace Lanlefen.Drivers
                     command.Value.Dispose();
                 }
                 pendingCommands.Clear();
-                Guid PCBusDeviceInterfaceGUID = new Guid("58D07210-27C1-11DD-BD0B-0800200C9A66");
-                String DeviceInstanceIDfragment = "Vid_04d8&Pid_0053";
-                usbDriver.ConnectTo(PCBusDeviceInterfaceGUID, DeviceInstanceIDfragment);
+                Guid deviceInterfaceGuid = new Guid("58D07210-27C1-11DD-BD0B-0800200C9A66");
+                String deviceInstanceIdFragment = "Vid_04d8&Pid_0053";
+                usbDriver.ConnectTo(deviceInterfaceGuid, deviceInstanceIdFragment);
                 isClosed = false;
                 readerThread = new Thread(DoRead);
                 readerThread.Start();
-                logger.Info("Openend protocol");
+                logger.Info("Opened protocol");
             }
         }
 
@@ -215,7 +215,7 @@ namespace Lanlefen.Drivers
             // Parser state persists across reads, so a frame split over several USB reads is
             // reassembled.
             byte[] readBuffer = new byte[1024];
-            List<byte> buf = new List<byte>();
+            List<byte> payload = new List<byte>();
             ParsingState parsingState = ParsingState.ExpectingLength;
             do
             {
@@ -243,15 +243,15 @@ namespace Lanlefen.Drivers
                             break;
 
                         case ParsingState.ExpectingData:
-                            buf.Add(readBuffer[i]);
+                            payload.Add(readBuffer[i]);
                             break;
                     }
 
                     // Checked after every byte, so a frame with no payload (length 2) completes
                     // right after its id, and so does a frame whose length is below 2.
-                    if (parsingState == ParsingState.ExpectingData && (length - HEADER_SIZE) <= buf.Count)   // frame is finished
+                    if (parsingState == ParsingState.ExpectingData && (length - HEADER_SIZE) <= payload.Count)   // frame is finished
                     {
-                        PressureControllerFwMessage message = new PressureControllerFwMessage(commandId, buf.ToArray());
+                        PressureControllerFwMessage message = new PressureControllerFwMessage(commandId, payload.ToArray());
 
                         SynchronizationWrapper pendingCommand;
                         bool isPending;
@@ -282,7 +282,7 @@ namespace Lanlefen.Drivers
                             }
                         }
 
-                        buf.Clear(); ;
+                        payload.Clear();
                         parsingState = ParsingState.ExpectingLength;
                     }
                 }
