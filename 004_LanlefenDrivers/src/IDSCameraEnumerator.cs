@@ -1,7 +1,6 @@
 using System;
-using System.Collections.Generic; 
+using System.Collections.Generic;
 using System.Linq;
-using Lanlefen.Drivers;
 using Lanlefen.Exceptions;
 
 namespace Lanlefen.Drivers
@@ -23,14 +22,12 @@ namespace Lanlefen.Drivers
         {
             // A camera matches only when it is free and equal to camInfo; none gives null, more
             // than one throws, so the returned driver is unambiguous.
-            int CheckIfSame = GetCameraList().Where(info => !info.InUse && info.Equals(camInfo)).Count();
-            
-        
+            int matches = GetCameraList().Where(info => !info.InUse && info.Equals(camInfo)).Count();
 
-        if (CheckIfSame == 0)
+            if (matches == 0)
             {
                 return null;
-            } else if (CheckIfSame > 1)
+            } else if (matches > 1)
             {
                 throw new DeviceException("Detected multiple matching cameras");
             }
@@ -49,7 +46,7 @@ namespace Lanlefen.Drivers
 
             if (s32Status != 0)
             {
-                throw new DeviceException(string.Format("Error in IDS driver (Status: {0})", s32Status.ToString()));
+                throw new DeviceException(string.Format("Error in IDS driver (Status: {0})", s32Status));
             }
             // With no cameras, an empty array is returned without calling is_GetCameraList.
             if(numCameras == 0)
@@ -68,35 +65,35 @@ namespace Lanlefen.Drivers
 
             if (s32Status != 0)
             {
-                throw new DeviceException(string.Format("Error in IDS driver (Status: {0})", s32Status.ToString()));
+                throw new DeviceException(string.Format("Error in IDS driver (Status: {0})", s32Status));
             }
 
            
             // The SDK writes back the count it actually filled; it can differ from the count asked
             // for, so the loop is capped at the buffer's capacity to avoid reading past its end.
-            int numStations = BitConverter.ToInt32(buffer, 0);
-            if (numCameras < numStations)
+            int numListed = BitConverter.ToInt32(buffer, 0);
+            if (numCameras < numListed)
             {
-                numStations = numCameras;
+                numListed = numCameras;
             }
 
-            for (int i = 0; i < numStations; i++)
+            for (int i = 0; i < numListed; i++)
             {
                 // Get camera info
-                int ofs = i * uEye.SizeOfCameraInfo;
+                int offset = i * uEye.SizeOfCameraInfo;
                 IDSCameraInformation info = new IDSCameraInformation();
 
                 // Each record starts 4 bytes in, past the leading count; e.g. camera 2 with a
                 // record size of 100 reads CameraID at 4 + 200 = 204.
-                info.CameraID = BitConverter.ToInt32(buffer, 4 + ofs);
-                info.DeviceID = BitConverter.ToInt32(buffer, 8 + ofs);
-                info.SensorID = BitConverter.ToInt32(buffer, 12 + ofs);
-                info.InUse = Convert.ToBoolean(BitConverter.ToInt32(buffer, 16 + ofs));
+                info.CameraID = BitConverter.ToInt32(buffer, 4 + offset);
+                info.DeviceID = BitConverter.ToInt32(buffer, 8 + offset);
+                info.SensorID = BitConverter.ToInt32(buffer, 12 + offset);
+                info.InUse = Convert.ToBoolean(BitConverter.ToInt32(buffer, 16 + offset));
                 // Serial and model are fixed-width ASCII fields padded with NULs, so trailing '\0'
                 // is trimmed; a field full of NULs becomes an empty string.
-                info.SerialNumber = System.Text.Encoding.ASCII.GetString(buffer, 20 + ofs, 16).TrimEnd('\0');
-                info.Status = BitConverter.ToInt32(buffer, 52 + ofs);
-                info.Model = System.Text.Encoding.ASCII.GetString(buffer, 64 + ofs, 32).TrimEnd('\0');
+                info.SerialNumber = System.Text.Encoding.ASCII.GetString(buffer, 20 + offset, 16).TrimEnd('\0');
+                info.Status = BitConverter.ToInt32(buffer, 52 + offset);
+                info.Model = System.Text.Encoding.ASCII.GetString(buffer, 64 + offset, 32).TrimEnd('\0');
 
                 cameraList.Add(info);
             }

@@ -258,26 +258,26 @@ namespace Lanlefen.Drivers
             Disabled = 0
         }
 
-        internal void SetAutoExposure(OnOff b)
+        internal void SetAutoExposure(OnOff state)
         {
             // Enabling auto exposure drops any pending manual exposure so it cannot override the
             // auto mode.
-            if (b == OnOff.Enabled)
+            if (state == OnOff.Enabled)
             {
                 exposureChanger.Cancel();
             }
 
-            autoExposureChanger.SetTargetValue(b);
+            autoExposureChanger.SetTargetValue(state);
         }
 
-        private void DoSetAutoExposure(OnOff b)
+        private void DoSetAutoExposure(OnOff state)
         {
             double value = 0;
             double dummy = 0;
 
             if (sensorInfo.bGlobShutter)
             {
-                if (b == OnOff.Enabled)
+                if (state == OnOff.Enabled)
                 {
                     value = 1;
                     logger.Debug("Enabling auto exposure");
@@ -321,7 +321,7 @@ namespace Lanlefen.Drivers
                     }
                 }
 
-                AutoExposure = b;
+                AutoExposure = state;
             }
             else
             {
@@ -329,23 +329,23 @@ namespace Lanlefen.Drivers
             }
         }
 
-        internal void SetAutoGain(OnOff b)
+        internal void SetAutoGain(OnOff state)
         {
-            if (b == OnOff.Enabled)
+            if (state == OnOff.Enabled)
             {
                 gainChanger.Cancel();
             }
 
-            autoGainChanger.SetTargetValue(b);
+            autoGainChanger.SetTargetValue(state);
         }
 
-        private void DoSetAutoGain(OnOff b)
+        private void DoSetAutoGain(OnOff state)
         {
             double value = 0;
             double dummy = 0;
             if (sensorInfo.bMasterGain)
             {
-                if (b == OnOff.Enabled)
+                if (state == OnOff.Enabled)
                 {
                     value = 1;
                     logger.Debug("Enabling auto gain");
@@ -366,7 +366,7 @@ namespace Lanlefen.Drivers
                     }
                 }
 
-                AutoGain = b;
+                AutoGain = state;
             }
             else
             {
@@ -425,7 +425,7 @@ namespace Lanlefen.Drivers
 
         private void DoSetGamma(int newGamma)
         {
-            logger.Debug("Setting gama to " + newGamma);
+            logger.Debug("Setting gamma to " + newGamma);
             Check(uEye.is_Gamma(cameraHandle, GAMMA_CMD_SET,
                 ref newGamma, Marshal.SizeOf(typeof (int))));
         }
@@ -555,11 +555,11 @@ namespace Lanlefen.Drivers
                 // to FrameRateRange. Example: 20 ms gives a period of 0.020/0.9 s, so 0.9/0.020 = 45
                 // fps before coercion.
                 double newFrameRate = FrameRateRange.Coerce(0.9/newExposure.ToSeconds());
-                double dummy;
+                double reportedFrameRate;
                 // The frame rate is written before the exposure so the new exposure is applied
                 // against the new frame period.
-                Check(uEye.is_SetFrameRate(cameraHandle, newFrameRate, out dummy));
-                logger.Debug("Setting frame rate to " + dummy + ". Driver reported back " + newFrameRate);
+                Check(uEye.is_SetFrameRate(cameraHandle, newFrameRate, out reportedFrameRate));
+                logger.Debug("Setting frame rate to " + newFrameRate + ". Driver reported back " + reportedFrameRate);
                 logger.Debug("Setting exposure to " + exposureMs + "ms");
                 // The call writes back the exposure the camera actually accepted, and that value
                 // is stored, not the requested one.
@@ -569,7 +569,7 @@ namespace Lanlefen.Drivers
                 // When the frame rate went up, the next timeouts are tolerated for two old frame
                 // periods. Example: 10 fps gives ceil(1/10*1000) = 100 ms, so allowedLag = 200 ms.
                 // A reported rate of 0 gives no lag.
-                if (currentFrameRate < dummy)
+                if (currentFrameRate < reportedFrameRate)
                 {
                     int frameTimeMs = 0;
                     if (currentFrameRate > 0)
@@ -612,14 +612,14 @@ namespace Lanlefen.Drivers
                 // ANY leaves the master gain as it is, and only the colour gains are set to their
                 // defaults.
                 int masterGain = ANY;
-                int getRed = uEye.is_SetHardwareGain(cameraHandle, GET_DEFAULT_RED, ANY, ANY, ANY);
-                int getGreen = uEye.is_SetHardwareGain(cameraHandle, GET_DEFAULT_GREEN, ANY, ANY, ANY);
-                int getBlue = uEye.is_SetHardwareGain(cameraHandle, GET_DEFAULT_BLUE, ANY, ANY, ANY);
+                int defaultRed = uEye.is_SetHardwareGain(cameraHandle, GET_DEFAULT_RED, ANY, ANY, ANY);
+                int defaultGreen = uEye.is_SetHardwareGain(cameraHandle, GET_DEFAULT_GREEN, ANY, ANY, ANY);
+                int defaultBlue = uEye.is_SetHardwareGain(cameraHandle, GET_DEFAULT_BLUE, ANY, ANY, ANY);
 
                 logger.Debug("Set default color gains");
-                Check(uEye.is_SetHardwareGain(cameraHandle, masterGain, getRed, getGreen, getBlue));
+                Check(uEye.is_SetHardwareGain(cameraHandle, masterGain, defaultRed, defaultGreen, defaultBlue));
                 logger.Debug("Red/Green/Blue gain values set to camera default: "
-                             + getRed + "/" + getGreen + "/" + getBlue);
+                             + defaultRed + "/" + defaultGreen + "/" + defaultBlue);
             }
             else
             {
@@ -629,7 +629,7 @@ namespace Lanlefen.Drivers
 
         private void SetDefaultValues()
         {
-            logger.Debug("Set default paramaters (resolution, speed, color gains)");
+            logger.Debug("Set default parameters (resolution, speed, color gains)");
             Check(uEye.is_ResetToDefault(cameraHandle));
         }
 
@@ -643,7 +643,7 @@ namespace Lanlefen.Drivers
 
         #region recommended values
 
-        private const int IS_DEFAULT_GAMMA = 100;
+        internal const int IS_DEFAULT_GAMMA = 100;
         private const int INITIAL_EXPOSURE_MS = 100;
         /// <summary>
         /// Longest single sleep in ms while waiting out allowedLag.
@@ -834,14 +834,14 @@ namespace Lanlefen.Drivers
 
         public void Connect()
         {
-            IntPtr hinst = Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]);
+            IntPtr instanceHandle = Marshal.GetHINSTANCE(Assembly.GetExecutingAssembly().GetModules()[0]);
 
             try
             {
                 //without camera information the first available camera is used
                 cameraHandle = camInfo != null ? camInfo.DeviceID | USE_DEVICE_ID : 0;
 
-                Check(uEye.is_InitCamera(ref cameraHandle, hinst));
+                Check(uEye.is_InitCamera(ref cameraHandle, instanceHandle));
             }
             catch
             {
@@ -976,7 +976,7 @@ namespace Lanlefen.Drivers
                     // Earlier failures sleep and retry.
                     if (++freezeErrors > 9)
                     {
-                        //break the endless loop, otherwise the backround thread doesn't stop on panic without aborting the thread
+                        //break the endless loop, otherwise the background thread doesn't stop on panic without aborting the thread
                         Check(code); 
                     }
 
@@ -1000,7 +1000,7 @@ namespace Lanlefen.Drivers
                         if (!LowerPixelClock())
                         {
                             throw new DriverException("USB data transfer error at lowest speed",
-                                IDSVideoDriver.ExceptionDriverName);
+                                ExceptionDriverName);
                         }
                         transferErrors = successfulCaptures = 0;
                     }
@@ -1077,7 +1077,7 @@ namespace Lanlefen.Drivers
                 return; // success
             }
 
-            throw new DriverException("Could not get image from camera (timeout)", IDSVideoDriver.ExceptionDriverName);
+            throw new DriverException("Could not get image from camera (timeout)", ExceptionDriverName);
         }
 
         #endregion
@@ -1171,7 +1171,7 @@ namespace Lanlefen.Drivers
             autoGainChanger =
                 new SettingChanger<OnOff>(DoSetAutoGain,
                     (OnOff onOff) => { settings.AutoGain.SynchFromExtern(onOff); },
-                    AutoGain, SettingChanger<OnOff>.BUSY_FRAMES + 2);
+                    AutoGain, SettingChanger<OnOff>.BUSY_FRAMES_AUTO_GAIN);
 
             gainChanger =
                 new SettingChanger<Int32>(DoSetGain, (int gain) => { settings.Gain.SynchFromExtern(gain); },
@@ -1197,13 +1197,13 @@ namespace Lanlefen.Drivers
 
         private void Prepare()
         {
-            uEye.CAMINFO camInfo = new uEye.CAMINFO();
-            Check(uEye.is_GetCameraInfo(cameraHandle, ref camInfo));
+            uEye.CAMINFO cameraInfo = new uEye.CAMINFO();
+            Check(uEye.is_GetCameraInfo(cameraHandle, ref cameraInfo));
 
             logger.Debug("Connected to camera: ");
-            logger.Debug(camInfo);
+            logger.Debug(cameraInfo);
 
-            Id = camInfo.SerNo;
+            Id = cameraInfo.SerNo;
 
             // The reset to defaults comes first so it cannot overwrite the values set below.
             SetDefaultValues();
@@ -1251,7 +1251,7 @@ namespace Lanlefen.Drivers
             DoSetGainBoost(OnOff.Disabled);
 
             GammaRange = new Range<int>(1, 1000);
-            DoSetGamma(IDSVideoDriver.IS_DEFAULT_GAMMA);
+            DoSetGamma(IS_DEFAULT_GAMMA);
 
             logger.Debug("Loading pixel clocks");
             LoadSupportedPixelClocks();
@@ -1264,7 +1264,7 @@ namespace Lanlefen.Drivers
             int bytesPerPixel = (pixelFormat.BitsPerPixel + 7)/8;
             stride = width*bytesPerPixel;
 
-            imageSettings = new ImageSettings(width, height, width*bytesPerPixel,
+            imageSettings = new ImageSettings(width, height, stride,
                 96.0, 96.0, pixelFormat, null, true);
 
             logger.Debug("Bytes Per pixel: " + bytesPerPixel);
@@ -1400,7 +1400,7 @@ namespace Lanlefen.Drivers
                 }
 
                 throw new DriverException("The uEye camera reported an error (" + uEyeError + ") " + driverErrorMessage,
-                    IDSVideoDriver.ExceptionDriverName);
+                    ExceptionDriverName);
             }
         }
 
@@ -1493,13 +1493,13 @@ namespace Lanlefen.Drivers
 
             if ((info & SUPPORTED_FEATURE_DEVICE_TEMPERATURE) == SUPPORTED_FEATURE_DEVICE_TEMPERATURE)
             {
-                double status;
+                double temperature;
 
                 Check(uEye.is_DeviceFeature(cameraHandle, DEVICE_FEATURE_CMD_GET_DEVICE_TEMPERATURE,
-                    out status, sizeof (double))
+                    out temperature, sizeof (double))
                     );
 
-                logger.Info("Camera sensor temperature is " + status);
+                logger.Info("Camera sensor temperature is " + temperature);
             }
         }
 
@@ -1523,7 +1523,7 @@ namespace Lanlefen.Drivers
             uint activeClock;
             Check(uEye.is_PixelClock(cameraHandle, PIXELCLOCK_CMD_GET, out activeClock, sizeof (UInt32)));
 
-            for (uint i = 0; i < (ulong) supportedPixelClocks.Length; ++i)
+            for (uint i = 0; i < supportedPixelClocks.Length; ++i)
             {
                 if (supportedPixelClocks[i] == activeClock)
                 {
@@ -1536,7 +1536,7 @@ namespace Lanlefen.Drivers
             // from the list is an error.
             throw new InitializationException(
                 "Reported pixel size (" + activeClock + ") is not in list of supported ones",
-                IDSVideoDriver.ExceptionDriverName
+                ExceptionDriverName
                 );
         }
 

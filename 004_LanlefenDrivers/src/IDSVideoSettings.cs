@@ -46,7 +46,7 @@ namespace Lanlefen.Drivers
         internal QuantifiedEnumNames<IDSVideoDriver.OnOff> AutoExposure { get; set; }
         internal QuantifiedEnumNames<IDSVideoDriver.OnOff> AutoGain { get; set; }
         internal QuantifiedEnumNames<IDSVideoDriver.OnOff> GainBoost { get; set; }
-        private List<Action> unregisterExposureTimeAction;
+        private List<Action> unregisterExposureTimeActions;
         private List<Action> unregisterActions;
         private readonly IDSVideoDriver driver;
         private QuickSettingT<Time> quickExposure;
@@ -55,11 +55,11 @@ namespace Lanlefen.Drivers
         private IDSVideoSettings(IDSVideoDriver driver)
         {
             this.unregisterActions = new List<Action>();
-            this.unregisterExposureTimeAction = new List<Action>();
+            this.unregisterExposureTimeActions = new List<Action>();
             this.driver = driver;
             ExposureTime = new QuantifiedValueTime(QV_EXPOSURE_TIME, driver.Exposure, driver.ExposureRange, SynchStrategies.Asynchronous);
             Gain = new QuantifiedValueType<int>(QV_GAIN, driver.Gain, driver.GainRange, SynchStrategies.Asynchronous);
-            Gamma = new QuantifiedValueType<int>(QV_GAMMA, 100, driver.GammaRange, SynchStrategies.Asynchronous);
+            Gamma = new QuantifiedValueType<int>(QV_GAMMA, IDSVideoDriver.IS_DEFAULT_GAMMA, driver.GammaRange, SynchStrategies.Asynchronous);
             AutoExposure = new QuantifiedEnumNames<IDSVideoDriver.OnOff>(QV_AUTO_EXPOSURE, driver.AutoExposure, SynchStrategies.Asynchronous);
             AutoGain = new QuantifiedEnumNames<IDSVideoDriver.OnOff>(QV_AUTO_GAIN, driver.AutoGain, SynchStrategies.Asynchronous);
             GainBoost = new QuantifiedEnumNames<IDSVideoDriver.OnOff>(QV_GAIN_BOOST, driver.GainBoost, SynchStrategies.Asynchronous);
@@ -84,8 +84,7 @@ namespace Lanlefen.Drivers
             // millisecond. For example, a driver range of 0.03 to 2000 ms gives a slider of 1 to
             // 150 ms in 1 ms steps. A driver maximum of 80 ms is kept as 80 ms.
             var maxExposure = Time.FromMilliseconds(Math.Min(150, driver.ExposureRange.Max.ToMilliseconds()));
-            var quickExposureRange = new Range<Time>(minExposure, maxExposure, Time.FromMilliseconds(1));
-            return quickExposureRange;
+            return new Range<Time>(minExposure, maxExposure, Time.FromMilliseconds(1));
         }
 
         public static IDSVideoSettings LoadFrom(IDSVideoDriver driver)
@@ -103,7 +102,7 @@ namespace Lanlefen.Drivers
             SettingsHelper.RegisterSyncHandler(AutoExposure, idsDriver.SetAutoExposure, unregisterActions);
             // ExposureTime gets its own unregister list so UpdateExposureRange can rewire it
             // without touching the other handlers.
-            SettingsHelper.RegisterSyncHandler(ExposureTime, idsDriver.SetExposure, unregisterExposureTimeAction);
+            SettingsHelper.RegisterSyncHandler(ExposureTime, idsDriver.SetExposure, unregisterExposureTimeActions);
 
             SettingsHelper.RegisterSyncHandler(AutoGain, idsDriver.SetAutoGain, unregisterActions);
             SettingsHelper.RegisterSyncHandler(Gain, idsDriver.SetGain, unregisterActions);
@@ -209,11 +208,7 @@ namespace Lanlefen.Drivers
             // The cached list is dropped so the next read of List rebuilds it with the current auto
             // settings, whether or not a handler is attached.
             list = null;
-            var action = PropertyChanged;
-            if (action != null)
-            {
-                action(this, new PropertyChangedEventArgs("List"));
-            }
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("List"));
         }
         private void AutoExposure_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -237,11 +232,11 @@ namespace Lanlefen.Drivers
 
         private IList<QuantifiedValue> GenerateQVList()
         {
-            var ret = new List<QuantifiedValue>();
+            var values = new List<QuantifiedValue>();
 
             if (AutoExposure != null)
             {
-                ret.Add(AutoExposure);
+                values.Add(AutoExposure);
             }
             if (ExposureTime != null)
             {
@@ -249,12 +244,12 @@ namespace Lanlefen.Drivers
                 // is against the enum name, because SelectedValue holds a string.
                 if (AutoExposure == null || AutoExposure.SelectedValue == IDSVideoDriver.OnOff.Disabled.ToString())
                 {
-                    ret.Add(ExposureTime);
+                    values.Add(ExposureTime);
                 }
             }
             if (AutoGain != null)
             {
-                ret.Add(AutoGain);
+                values.Add(AutoGain);
             }
             if (Gain != null)
             {
@@ -262,33 +257,33 @@ namespace Lanlefen.Drivers
                 // ExposureTime.
                 if (AutoGain == null || AutoGain.SelectedValue == IDSVideoDriver.OnOff.Disabled.ToString())
                 {
-                    ret.Add(Gain);
+                    values.Add(Gain);
                 }
             }
             if (GainBoost != null)
             {
-                ret.Add(GainBoost);
+                values.Add(GainBoost);
             }
             if (Gamma != null)
             {
-                ret.Add(Gamma);
+                values.Add(Gamma);
             }
-            return ret;
+            return values;
         }
 
         internal void UpdateExposureRange()
         {
             // Unregister the old ExposureTime's handlers before replacing it. Otherwise the
             // discarded instance would stay wired to driver.SetExposure.
-            foreach (var action in unregisterExposureTimeAction)
+            foreach (var action in unregisterExposureTimeActions)
             {
                 action();
             }
-            unregisterExposureTimeAction.Clear();
+            unregisterExposureTimeActions.Clear();
             // A fresh instance picks up the driver's current exposure and range. The old range is
             // fixed in the old instance.
             ExposureTime = new QuantifiedValueTime(QV_EXPOSURE_TIME, driver.Exposure, driver.ExposureRange, SynchStrategies.Asynchronous);
-            SettingsHelper.RegisterSyncHandler(ExposureTime, driver.SetExposure, unregisterExposureTimeAction);
+            SettingsHelper.RegisterSyncHandler(ExposureTime, driver.SetExposure, unregisterExposureTimeActions);
 
             // Rebind the QuickSetting tied to the exposure time.
             this.quickExposure.Rebind(ExposureTime, CalcQuickExposureRange(driver));
