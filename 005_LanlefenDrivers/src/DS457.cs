@@ -23,7 +23,7 @@ namespace Lanlefen.Drivers
     {
         private enum Opcodes : byte
         {
-            FLushMacroPDF = 0x10,
+            FlushMacroPDF = 0x10,
             AbortMacroPDF = 0x11,
             RequestRevision = 0xA3,
             ReplyRevision = 0xA4,
@@ -100,8 +100,8 @@ namespace Lanlefen.Drivers
             try
             {
                 string info = GetRevisionString();
-                logger.InfoFormat($"Connected to reader with version: {info}");
-                logger.InfoFormat($"Supported features: {GetCapabilityString()}");
+                logger.Info($"Connected to reader with version: {info}");
+                logger.Info($"Supported features: {GetCapabilityString()}");
 
                 Configure();
                 SleepScanner();
@@ -220,14 +220,14 @@ namespace Lanlefen.Drivers
         }
 
         /// <summary>
-        /// Builds and sends the given opcode and arguements to the scanner
+        /// Builds and sends the given opcode and arguments to the scanner
         /// </summary>
         private void Send(Opcodes opcode, params byte[] data)
         {
             const byte source = 0x04;
             const byte status = 0x00;
 
-            byte rawOpcode = ((byte)opcode);
+            byte rawOpcode = (byte)opcode;
 
             var message = BuildMessage(rawOpcode, source, status, data);
             logger.Debug($"Sending command to decoder: {opcode} {string.Join(",", message)}");
@@ -309,14 +309,14 @@ namespace Lanlefen.Drivers
             UInt16 sum = 0x00;
             foreach (byte val in data)
             {
-                sum += (UInt16)val;
+                sum += val;
             }
 
             // Two's complement of the 16-bit byte sum, so the sum of the bytes plus the checksum
             // is 0 mod 65536. The sum wraps without error on overflow. Example: 04 E4 04 00 sums
             // to 0xEC, giving FF 14.
-            ushort checksumAccumulator = (UInt16)((ushort)0x01 + ~(ushort)sum);
-            return new byte[] { (byte)((checksumAccumulator >> 8) & (byte)0xFF), (byte)(checksumAccumulator & (byte)0xFF) };
+            ushort checksumAccumulator = (ushort)(1 + ~sum);
+            return new byte[] { (byte)((checksumAccumulator >> 8) & 0xFF), (byte)(checksumAccumulator & 0xFF) };
         }
 
         /// <summary>
@@ -456,9 +456,9 @@ namespace Lanlefen.Drivers
             Func<int> waitSignaled = () =>
             {
                 // WaitAny returns the lowest signaled index: 0 for cancel, 1 for a barcode, or
-                // WaitHandle.WaitTimeout (0x102) after 9500 ms. Cancel therefore wins when both
+                // WaitHandle.WaitTimeout after 9500 ms. Cancel therefore wins when both
                 // are set.
-                return (WaitHandle.WaitAny(new WaitHandle[] { cancelWait, barcodeDetected.WaitHandle }, 9500));
+                return WaitHandle.WaitAny(new WaitHandle[] { cancelWait, barcodeDetected.WaitHandle }, 9500);
             };
             int signaled = 0;
             do
@@ -499,7 +499,7 @@ namespace Lanlefen.Drivers
                         return barcodeData;
                 }
             }
-            while (signaled == 0x102);
+            while (signaled == WaitHandle.WaitTimeout);
 
             // Reached only when WaitAny returns something other than 0, 1 or a timeout.
             throw new DriverException("Unknown handle was signaled", ExceptionDriverName);
