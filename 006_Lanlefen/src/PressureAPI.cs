@@ -84,11 +84,11 @@ namespace Lanlefen {
             }
 
             Pressure pressure;
-            Pressure otherPressure;
-            Pressure flowDifferentialPressure;
-            // The driver fills all three readings, but only the first is returned. The other two
-            // are dropped.
-            driver.LoadCurrentPressure(out pressure, out otherPressure, out flowDifferentialPressure);
+            Pressure pressureReservoir;
+            Pressure vacuumReservoir;
+            // The driver fills all three readings, but only the output pressure is returned. The
+            // two reservoir readings are dropped.
+            driver.LoadCurrentPressure(out pressure, out pressureReservoir, out vacuumReservoir);
 
             return pressure.ToMillibar();
         }
