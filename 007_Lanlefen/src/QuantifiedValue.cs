@@ -17,10 +17,10 @@ namespace Lanlefen
 		/// CallerMemberName fills in the calling property's name when a setter calls this without
 		/// arguments.
 		/// </summary>
-		protected void NotifyPropertyChanged([CallerMemberName] string propertName = null)
+		protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
 		{
 			if (PropertyChanged != null)
-				PropertyChanged(this, new PropertyChangedEventArgs(propertName));
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 		}
 
 		internal void NotifyPropertiesChanged(params string[] propertyNames)

@@ -13,9 +13,9 @@ namespace Lanlefen
         /// </summary>
         private readonly double onePerMeter;
 
-        private ReciprocalLength(double meterPerVolt)
+        private ReciprocalLength(double onePerMeter)
         {
-            this.onePerMeter = meterPerVolt;
+            this.onePerMeter = onePerMeter;
         }
 
         public static ReciprocalLength FromSI(double onepermeter)
@@ -25,12 +25,12 @@ namespace Lanlefen
 
         public static ReciprocalLength FromOnePermm(double onepermm)
         {
-            return ReciprocalLength.FromSI(onepermm * 1000);
+            return FromSI(onepermm * 1000);
         }
 
         public static ReciprocalLength FromOnePerUm(double oneperum)
         {
-            return ReciprocalLength.FromSI(oneperum * 1000000);
+            return FromSI(oneperum * 1000000);
         }
 
         public double ToSI()
@@ -43,7 +43,7 @@ namespace Lanlefen
             return onePerMeter * 0.001;
         }
 
-        public double ToUmPerVolt()
+        public double ToOnePerUm()
         {
             return onePerMeter * 0.000001;
         }

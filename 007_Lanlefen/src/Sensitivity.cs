@@ -18,20 +18,20 @@ namespace Lanlefen
             this.meterPerVolt = meterPerVolt;
         }
 
-        public static Sensitivity FromSI(double sensivityInSI)
+        public static Sensitivity FromSI(double sensitivityInSI)
         {
-            return new Sensitivity(sensivityInSI); 
+            return new Sensitivity(sensitivityInSI); 
         }
 
-        public static Sensitivity FromMmPerVolt(double meter)
+        public static Sensitivity FromMmPerVolt(double mmPerVolt)
         {
             // 1 mm/V is 0.001 m/V, so an input of 2.5 is stored as 0.0025.
-            return Sensitivity.FromSI(meter * 0.001);
+            return FromSI(mmPerVolt * 0.001);
         }
 
         public static Sensitivity FromUmPerVolt(double umPerVolt)
         {
-            return Sensitivity.FromSI(umPerVolt * 0.000001);
+            return FromSI(umPerVolt * 0.000001);
         }
 
         public double ToSI()

@@ -46,19 +46,19 @@ namespace Lanlefen.Controls
 		/// </summary>
 		private void canvas_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			double elements = 8;
+			double dotCount = 8;
 			double radius = e.NewSize.Width / 10;
 
 			canvas.Children.Clear();
-			for(int n = 0; n < elements; n++)
+			for(int n = 0; n < dotCount; n++)
 			{
 				// At width 100 the dot radius is 10 and the arena radius is 40. Dot n=0 sits at
 				// left 80, top 40, and n=4 at left 0, so the dots span 0 to 100. Opacity falls
 				// from 1 to 0.125 going counter-clockwise, so under the clockwise spin the opaque
 				// dot leads.
-				double angle = n * Math.PI * 2 / elements;
+				double angle = n * Math.PI * 2 / dotCount;
 				canvas.Children.Add(
-					CreateEllipse(1 - (n / elements), 1 + Math.Cos(angle), 1 - Math.Sin(angle),radius, this.Foreground));
+					CreateEllipse(1 - (n / dotCount), 1 + Math.Cos(angle), 1 - Math.Sin(angle),radius, this.Foreground));
 			}
 		}
 

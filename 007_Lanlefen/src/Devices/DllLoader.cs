@@ -75,7 +75,7 @@ namespace Lanlefen.Devices
             Type type = TypeHelper.FindSingleTypeImplementing<IDeviceEnumerator<T>>(DriverNamespace, DriverNamespace);
             if (type != null)
             {
-                var enumerator = ((IDeviceEnumerator<T>)Activator.CreateInstance(type));
+                var enumerator = (IDeviceEnumerator<T>)Activator.CreateInstance(type);
                 drivers = enumerator.DetectDevices();
                 // An empty detection result is not treated as success, so the plain driver is
                 // still tried.
@@ -109,8 +109,7 @@ namespace Lanlefen.Devices
             // To load this resource, we have to live with excruciating long reflection, apologies in advance on Microsoft's behalf.
 
             var uri = new Uri(driver.GetType().Assembly.GetName().Name + ";component/Resources/Style.xaml", UriKind.Relative);
-            object uncast = Application.LoadComponent(uri);
-            var resourceDictionary = (ResourceDictionary)uncast;
+            var resourceDictionary = (ResourceDictionary)Application.LoadComponent(uri);
 
             lock (resourceLock)
             {

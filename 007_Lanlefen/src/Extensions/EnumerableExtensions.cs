@@ -21,23 +21,23 @@ namespace Lanlefen.Extensions
 
             // On empty input the default element and default value are returned, the same as when
             // the maximum really is the default.
-            TElement ret = default(TElement);
+            TElement maxElement = default(TElement);
             maxValue = default(TValue);
             bool found = false;
-            foreach (TElement t in source)
+            foreach (TElement element in source)
             {
-                TValue v = valueSelector.Invoke(t);
+                TValue value = valueSelector.Invoke(element);
                 // The found flag makes the first element win unconditionally, so a default
                 // maxValue never suppresses it. Ties keep the earliest element, since only a
                 // strictly greater value replaces it.
-                if (!found || comparer.Compare(v, maxValue) > 0)
+                if (!found || comparer.Compare(value, maxValue) > 0)
                 {
-                    ret = t;
-                    maxValue = v;
+                    maxElement = element;
+                    maxValue = value;
                     found = true;
                 }
             }
-            return ret;
+            return maxElement;
         }
     }
 }

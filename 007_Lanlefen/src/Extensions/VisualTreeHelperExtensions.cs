@@ -42,10 +42,10 @@ namespace Lanlefen.Extensions
             for (int i = 0; i < count && result == null; i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
-                var c = child as T;
+                var candidate = child as T;
                 // A T that fails the condition is still descended into, so matches nested inside
                 // it are found.
-                if (c != null && condition(c)) result = c;
+                if (candidate != null && condition(candidate)) result = candidate;
                 else result = FindFirstChild(child, condition);
             }
             return result;
