@@ -2,11 +2,11 @@ namespace Lanlefen
 {
     public class QuantifiedValuePressure : QuantifiedValueType<Pressure>
     {
-        public QuantifiedValuePressure(string title, Pressure p) : this(title, p, null)
+        public QuantifiedValuePressure(string title, Pressure pressure) : this(title, pressure, null)
         {
         }
 
-        public QuantifiedValuePressure(string title, Pressure p, Range<Pressure> r) : base(title, p, r, SynchStrategies.None)
+        public QuantifiedValuePressure(string title, Pressure pressure, Range<Pressure> range) : base(title, pressure, range, SynchStrategies.None)
         {
         }
 
@@ -15,9 +15,9 @@ namespace Lanlefen
             return Pressure.TryParse(text, out value);
         }
 
-        protected override string ToUnitString(Pressure t)
+        protected override string ToUnitString(Pressure value)
         {
-            return t.ToString();
+            return value.ToString();
         }
     }
 }

@@ -2,20 +2,20 @@ namespace Lanlefen
 {
     public class QuantifiedValuePressurePascal : QuantifiedValuePressure
     {
-        public QuantifiedValuePressurePascal(string title, Pressure p) : base(title, p)
+        public QuantifiedValuePressurePascal(string title, Pressure pressure) : base(title, pressure)
         {
         }
 
-        public QuantifiedValuePressurePascal(string title, Pressure p, Range<Pressure> r) : base(title, p, r)
+        public QuantifiedValuePressurePascal(string title, Pressure pressure, Range<Pressure> range) : base(title, pressure, range)
         {
         }
 
         /// <summary>
         /// Every value this instance formats, including range bounds, is shown in pascals.
         /// </summary>
-        protected override string ToUnitString(Pressure t)
+        protected override string ToUnitString(Pressure value)
         {
-            return t.ToUnitString(Pressure.PressureUnits.Pascal);
+            return value.ToUnitString(Pressure.PressureUnits.Pascal);
         }
     }
 }
