@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Documents;
 using log4net;
 using System.Threading;
-using System.Collections;
 
 namespace Lanlefen
 {
@@ -135,7 +134,7 @@ namespace Lanlefen
             hyperlink.ToolTip = uri;
             // A Hyperlink outside a navigation host does not navigate by itself, so the link is
             // opened here.
-            hyperlink.RequestNavigate += (sender1, args) =>
+            hyperlink.RequestNavigate += (sender, args) =>
             {
                 OpenUri(hyperlink.NavigateUri);
             };
@@ -154,7 +153,7 @@ namespace Lanlefen
             Uri uri = new Uri("http://support.vendor.example/");
             hyperlink.NavigateUri = uri;
             hyperlink.ToolTip = uri;
-            hyperlink.RequestNavigate += (sender1, args) =>
+            hyperlink.RequestNavigate += (sender, args) =>
             {
                 OpenUri(hyperlink.NavigateUri);
             };
